@@ -1,5 +1,4 @@
 using UnityEngine;
-using HG;
 using R2API;
 using UnityEngine.AddressableAssets;
 using EntityStates;
@@ -151,6 +150,7 @@ namespace BastionMod.Survivors.Bastion
             artilleryExplosive.blastRadius *= 0.65f;
 
             AddProjectilePrefab(bombardShell);
+            AddProjectilePrefab(artilleryShell);
 
             droneShell = PrefabAPI.InstantiateClone(_assetBundle.LoadAsset<GameObject>("bombardShell"), "droneShell");
             ProjectileExplosion droneExplosive = (ProjectileExplosion)droneShell.GetComponent<ProjectileImpactExplosion>();

@@ -26,6 +26,34 @@ namespace BastionMod.Survivors.Bastion {
         private const float iconLightIntensity = 1.4f;
 
         /// <summary>
+        /// Makes the Jade Thrinch, and on the first call hooks every handler below.
+        /// </summary>
+        public static void Init() {
+            ganymedeItem = ScriptableObject.CreateInstance<ItemDef>();
+            ganymedeItem.name = "BastionGanymede";
+            ganymedeItem.nameToken = "BASTION_GANYMEDE_NAME";
+            ganymedeItem.pickupToken = "BASTION_GANYMEDE_PICKUP";
+            ganymedeItem.descriptionToken = "BASTION_GANYMEDE_DESC";
+            ganymedeItem.loreToken = "BASTION_GANYMEDE_LORE";
+            ganymedeItem.tier = ItemTier.NoTier;
+            ganymedeItem.pickupModelPrefab = BastionAssets.ganymedePrefab;
+            ganymedeItem.pickupIconSprite = RenderIconFromPrefab(BastionAssets.ganymedePrefab);
+            Modules.Content.AddItemDef(ganymedeItem);
+
+            if (hooked) {
+                return;
+            }
+
+            hooked = true;
+            On.RoR2.PurchaseInteraction.CanBeAffordedByInteractor += CanAffordBastionUnlock;
+            On.RoR2.PurchaseInteraction.OnInteractionBegin += GateBastionUnlock;
+            On.RoR2.Chat.AddMessage_string += SwallowBirdPingChat;
+            RecalculateStatsAPI.GetStatCoefficients += OnGetStatCoefficients;
+            Run.onRunStartGlobal += OnRunStartGlobal;
+            CharacterBody.onBodyStartGlobal += OnBodyStartGlobal;
+        }
+
+        /// <summary>
         /// Only on interactables with BastionInteractableComponent: Bastion, a player who has the
         /// character unlocked, or anyone holding a permanent Gany can afford it. All others use the
         /// normal cost check.

@@ -1,10 +1,8 @@
 using EntityStates;
 using RoR2;
-using RoR2.HudOverlay;
 using RoR2.UI;
 using UnityEngine;
 using UnityEngine.Networking;
-using UnityEngine.UI;
 
 namespace BastionMod.Survivors.Bastion.Components
 {

@@ -1,4 +1,3 @@
-using BastionMod.Survivors.Bastion.Modules;
 using RoR2;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using RoR2;
-using RoR2.Audio;
 using RoR2.Projectile;
 using UnityEngine;
 

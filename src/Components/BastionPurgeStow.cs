@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using RoR2;
-using RoR2.CharacterAI;
 using BastionMod;
 using BepInEx.Configuration;
 using UnityEngine;
-using UnityEngine.Events;
 
 namespace BastionMod.Survivors.Bastion.Components
 {

@@ -69,7 +69,7 @@ namespace BastionMod.Survivors.Bastion.SkillStates
             {
                 if (this.isAuthority)
                 {
-                    this.outer.SetNextState(new ArtilleryToRecon());
+                    OnShotDone();
                 }
             }
         }
@@ -161,11 +161,20 @@ namespace BastionMod.Survivors.Bastion.SkillStates
                     position = destination,
                     crit = base.characterBody.RollCrit(),
                     rotation = Util.QuaternionSafeLookRotation(Vector3.down),
-                    projectilePrefab = BastionAssets.droneShell,
+                    projectilePrefab = ShellPrefab,
                     speedOverride = 500,
                 };
                 ProjectileManager.instance.FireProjectile(fireProjectileInfo);
             }
+        }
+
+        /// <summary>The shell that falls on the target: the support capsule here.</summary>
+        protected virtual GameObject ShellPrefab => BastionAssets.droneShell;
+
+        /// <summary>After the capsule, BAS-10 goes back to recon.</summary>
+        protected virtual void OnShotDone()
+        {
+            this.outer.SetNextState(new ArtilleryToRecon());
         }
 
         /// <summary>

@@ -3,7 +3,6 @@ using BastionMod;
 using EntityStates;
 using R2API;
 using RoR2;
-using RoR2.Audio;
 using UnityEngine;
 
 namespace BastionMod.Survivors.Bastion.SkillStates

@@ -5,7 +5,6 @@ using RoR2;
 using BastionMod;
 using UnityEngine;
 using EntityStates.Huntress;
-using EntityStates.Merc;
 using EntityStates.Commando;
 using UnityEngine.AddressableAssets;
 using UnityEngine.Networking;

@@ -2,17 +2,14 @@ using BastionMod.Survivors.Bastion.Components;
 using EntityStates;
 using R2API;
 using RoR2;
-using RoR2.Networking;
 using BastionMod;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
-using EntityStates.GolemMonster;
 using RoR2.Skills;
 using UnityEngine.Networking;
 using System.Security.Cryptography;
 using static R2API.RecalculateStatsAPI;
 using RoR2.Projectile;
-using EntityStates.Treebot.TreebotWeapon;
 using EntityStates.Huntress;
 using BastionMod.Modules;
 

@@ -7,7 +7,6 @@ using BastionMod.Survivors.Bastion.Components;
 using RoR2.Projectile;
 using UnityEngine.AddressableAssets;
 using R2API.Networking;
-using BastionMod.Modules.Networking;
 
 namespace BastionMod.Survivors.Bastion.SkillStates
 {
