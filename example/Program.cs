@@ -8,7 +8,7 @@
 // Commands: hold|release|tap SLOT, key KEYCODE, aim x,y,z, move x,z, jump, wait SECONDS, give ITEM [N],
 // equip EQUIPMENT, use, spawn BODY x,y,z [boss], place chest|plate x,y,z, interact NAME, hurt N,
 // hit BODY N [INFLICTOR], stage NAME, teleporter start|charge, gameover ENDING, offering accept|reject,
-// meridian, threshold, status
+// meridian, threshold, status [BODY]
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -71,7 +71,7 @@ static class Program
         Renderer lights = display.GetComponent<ChildLocator>().FindChild("body").GetComponent<Renderer>();
         Host.Step();
         Game.User.currentNetworkUser.networkLoadout.SetLoadout(loadout);
-        for (int i = 0; i < 8; i++)
+        for (int i = 0; i < 10; i++)
         {
             Host.Run(0.2f);
             Trace.Write("preview lights " + lights.sharedMaterial.GetColor("_EmColor"));
@@ -90,7 +90,7 @@ static class Program
     }
 
     static CharacterBody Nearest(string name) => Object.FindObjectsOfType<CharacterBody>()
-        .Where(b => b != Game.Body && b.name.Contains(name)).OrderBy(b => (b.transform.position - Game.Body.transform.position).sqrMagnitude).FirstOrDefault();
+        .Where(b => b != Game.Body && b.name.Contains(name) && b.healthComponent.alive).OrderBy(b => (b.transform.position - Game.Body.transform.position).sqrMagnitude).FirstOrDefault();
 
     /// <summary>One frame with the held and tapped inputs.</summary>
     static void Frame()
@@ -156,7 +156,7 @@ static class Program
             case "offering": CollectiveOffering.Resolve(body, a[1] == "accept"); break;
             case "meridian": MeridianEventTriggerInteraction.Complete(); break;
             case "threshold": SoulboundThreshold.DefeatGuardian(); break;
-            case "status": Status(body); break;
+            case "status": Status(a.Length > 1 ? Nearest(a[1]) : body); break;
             default: throw new ArgumentException("unknown command: " + command);
         }
     }
@@ -164,11 +164,25 @@ static class Program
     static void Status(CharacterBody body)
     {
         if (!body) { Trace.Write("status: no body"); return; }
-        Renderer lights = body.modelLocator.modelTransform.GetComponent<ChildLocator>()?.FindChild("body")?.GetComponent<Renderer>();
+        Transform model = body.modelLocator.modelTransform;
+        ChildLocator parts = model.GetComponent<ChildLocator>();
+        Renderer lights = parts?.FindChild("body")?.GetComponent<Renderer>(), barrel = parts?.FindChild("barrel")?.GetComponent<Renderer>();
+        Renderer[] renderers = model.GetComponentsInChildren<Renderer>();
         string skills = string.Join("/", body.GetComponents<GenericSkill>().Select(s => $"{(s.skillDef ? s.skillDef.skillName : "-")}({s.stock})"));
         Trace.Write(string.Format(CultureInfo.InvariantCulture,
-            "status {0} hp {1:F1}/{2:F1} armor {3:F1} damage {4:F2} attackSpeed {5:F2} moveSpeed {6:F2} regen {7:F2} at {8} skills {9} lights {10}",
-            body.name, body.healthComponent.health, body.maxHealth, body.armor, body.damage, body.attackSpeed, body.moveSpeed, body.regen,
-            Trace.F(body.transform.position), skills, lights ? lights.sharedMaterial.GetColor("_EmColor").ToString() : "-"));
+            "status {0} \"{1}\" hp {2:F1}/{3:F1} armor {4:F1} damage {5:F2} attackSpeed {6:F2} moveSpeed {7:F2} regen {8:F2} at {9} skills {10} visible {11}/{12}",
+            body.name, body.GetDisplayName(), body.healthComponent.health, body.maxHealth, body.armor, body.damage, body.attackSpeed, body.moveSpeed, body.regen,
+            Trace.F(body.transform.position), skills, renderers.Count(r => r.enabled && !r.forceRenderingOff), renderers.Length)
+            + (lights ? " lights " + lights.sharedMaterial.GetColor("_EmColor") : "")
+            + (barrel ? string.Format(CultureInfo.InvariantCulture, " barrel glow {0:F2} {1}", barrel.sharedMaterial.GetFloat("_EmPower"), barrel.sharedMaterial.GetColor("_EmColor")) : ""));
+        // What else is drawn in the world: the artillery marker, and the spent casings by kind.
+        foreach (GameObject marker in Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Where(g => g.name.StartsWith("HuntressArrowRainIndicator")))
+            Trace.Write($"marker at {Trace.F(marker.transform.position)} scale {marker.transform.localScale.x:F1}");
+        foreach (LineRenderer line in Object.FindObjectsOfType<LineRenderer>().Where(l => l.enabled))
+            Trace.Write($"line {line.name} {line.positionCount} points from {Trace.F(line.GetPosition(0))} to {Trace.F(line.GetPosition(line.positionCount - 1))}");
+        foreach (Renderer bird in Object.FindObjectsOfType<SkinnedMeshRenderer>().Where(r => r.name == "GanymedeMesh"))
+            Trace.Write($"bird at {Trace.F(bird.transform.position)} in {bird.sharedMaterial.name}{(bird.GetComponentInParent<CharacterBody>() ? "" : " under " + bird.transform.root.name)}");
+        foreach (var kind in Object.FindObjectsOfType<MeshRenderer>().Where(r => r.name == "BastionCasing").GroupBy(r => r.sharedMaterial.name))
+            Trace.Write($"casings {kind.Key} x{kind.Count()}");
     }
 }

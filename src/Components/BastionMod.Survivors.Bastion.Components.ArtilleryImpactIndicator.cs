@@ -41,7 +41,7 @@ namespace BastionMod.Survivors.Bastion.Components
             var skill = body.skillLocator.primary.skillDef;
             if ((UnityEngine.Object)skill == BastionStaticValues.BastionSkillList.artilleryPrimary)
             {
-                var shell = BastionAssets.bombardShell;
+                var shell = BastionAssets.artilleryShell;
                 var impact = shell ? shell.GetComponent<RoR2.Projectile.ProjectileImpactExplosion>() : null;
                 // Uses the shell's blast radius when it is above 0, otherwise 3.
                 return impact && impact.blastRadius > 0f ? impact.blastRadius : CapsuleMarkerRadius;

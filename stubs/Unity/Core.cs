@@ -434,6 +434,8 @@ namespace UnityEngine
                 foreach (object item in (IList)v) list.Add(Remap(item, map, depth + 1));
                 return list;
             }
+            if (t.IsGenericType && (t.GetGenericTypeDefinition() == typeof(Dictionary<,>) || t.GetGenericTypeDefinition() == typeof(HashSet<>)))
+                return Activator.CreateInstance(t, v);
             if (t.IsValueType && t.Namespace != "UnityEngine")
             {
                 object boxed = v;
