@@ -144,6 +144,7 @@ static class Program
             case "hurt": body.healthComponent.TakeDamage(new DamageInfo { damage = float.Parse(a[1], CultureInfo.InvariantCulture), position = body.corePosition }); break;
             case "hit":
                 CharacterBody victim = Nearest(a[1]);
+                if (!victim) { Trace.Write("nothing to hit named " + a[1]); break; }
                 GameObject inflictor = a.Length > 3 ? new GameObject(a[3]) : body.gameObject;
                 victim.healthComponent.TakeDamage(new DamageInfo { attacker = body.gameObject, inflictor = inflictor, damage = float.Parse(a[2], CultureInfo.InvariantCulture), position = victim.corePosition });
                 break;
