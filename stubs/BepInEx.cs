@@ -96,7 +96,6 @@ namespace BepInEx.Logging
         public ManualLogSource(string sourceName) { SourceName = sourceName; }
         void Log(string level, object data) => Trace.Write($"[{level,-7}:{SourceName,10}] {data}");
         public void LogDebug(object data) => Log("Debug", data);
-        public void LogInfo(object data) => Log("Info", data);
         public void LogMessage(object data) => Log("Message", data);
         public void LogWarning(object data) => Log("Warning", data);
         public void LogError(object data) => Log("Error", data);
@@ -166,7 +165,6 @@ namespace BepInEx.Configuration
         readonly BepInPlugin owner;
         readonly List<ConfigEntryBase> entries = new List<ConfigEntryBase>();
         readonly Dictionary<(string, string), string> saved = new Dictionary<(string, string), string>();
-        public string ConfigFilePath => path;
 
         public ConfigFile(string configPath, BepInPlugin ownerMetadata)
         {

@@ -87,8 +87,7 @@ namespace RoR2
     public class BuffDef : ScriptableObject
     {
         public Color buffColor = Color.white;
-        public bool canStack, isDebuff, isHidden;
-        public Sprite iconSprite;
+        public bool canStack;
         public BuffIndex buffIndex = BuffIndex.None;
     }
     public enum BuffIndex { None = -1 }
@@ -104,7 +103,6 @@ namespace RoR2
         public float baseDamage = 12f, levelDamage = 2.4f, baseAttackSpeed = 1f, levelAttackSpeed, baseMoveSpeed = 7f, levelMoveSpeed;
         public float baseAcceleration = 80f, baseCrit = 1f, levelCrit, baseJumpPower = 15f;
         public Color bodyColor = Color.white;
-        public Texture portraitIcon;
         public bool isPlayerControlled;
         public float level = 1f;
         public uint skinIndex;
@@ -445,7 +443,7 @@ namespace RoR2
         Vector3 aim = Vector3.forward;
         public Vector3 aimDirection { get => aim; set => aim = value.normalized; }
         public Vector3 aimOrigin => GetComponent<CharacterBody>() is CharacterBody b && b ? b.corePosition : transform.position;
-        public ButtonState jump, skill1, skill2, skill3, skill4, sprint;
+        public ButtonState jump, skill1, skill2, skill3, skill4;
         public Ray GetAimRay() => new Ray(aimOrigin, aimDirection);
     }
 

@@ -31,7 +31,6 @@ namespace RoR2
     {
         public ItemDisplayRule[] rules;
         public static DisplayRuleGroup empty => new DisplayRuleGroup { rules = new ItemDisplayRule[0] };
-        public bool isEmpty => rules == null || rules.Length == 0;
     }
 
     public class ItemDisplayRuleSet : ScriptableObject
@@ -73,7 +72,6 @@ namespace RoR2
         {
             public Renderer renderer;
             public Material defaultMaterial;
-            public bool ignoreOverlays;
         }
 
         public CharacterBody body;

@@ -17,7 +17,6 @@ namespace EntityStates
     {
         public Type stateType { get; set; }
         public SerializableEntityStateType(Type stateType) { this.stateType = stateType; }
-        public string typeName => stateType?.FullName ?? "";
     }
 
     public class EntityState
@@ -272,7 +271,6 @@ namespace RoR2
     public class SkillLocator : MonoBehaviour
     {
         public GenericSkill primary, secondary, utility, special;
-        public GenericSkill[] allSkills => GetComponents<GenericSkill>();
     }
 
     public class GenericSkill : MonoBehaviour
@@ -291,7 +289,6 @@ namespace RoR2
 
         public int maxStock => skillDef ? skillDef.GetMaxStock(this) : 0;
         public float finalRechargeInterval => skillDef ? skillDef.baseRechargeInterval : 0f;
-        public float cooldownRemaining => stock >= maxStock ? 0f : finalRechargeInterval - rechargeStopwatch;
         public EntityStateMachine stateMachine => skillDef ? EntityStateMachine.FindByCustomName(gameObject, skillDef.activationStateMachineName) : null;
 
         void Awake()
@@ -368,15 +365,13 @@ namespace RoR2.Skills
     public class SkillDef : ScriptableObject
     {
         public string skillName, skillNameToken, skillDescriptionToken;
-        public string[] keywordTokens = new string[0];
         public Sprite icon;
         public string activationStateMachineName = "Weapon";
         public SerializableEntityStateType activationState;
         public InterruptPriority interruptPriority = InterruptPriority.Any;
         public float baseRechargeInterval = 1f;
         public int baseMaxStock = 1, rechargeStock = 1, requiredStock = 1, stockToConsume = 1;
-        public bool resetCooldownTimerOnUse, fullRestockOnAssign = true, dontAllowPastMaxStocks, beginSkillCooldownOnSkillEnd;
-        public bool isCombatSkill = true, mustKeyPress, cancelSprintingOnActivation = true, canceledFromSprinting, forceSprintDuringState;
+        public bool resetCooldownTimerOnUse, fullRestockOnAssign = true, isCombatSkill = true, mustKeyPress;
         public int skillIndex = -1;
 
         public virtual int GetMaxStock(GenericSkill skillSlot) => baseMaxStock;

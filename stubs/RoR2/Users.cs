@@ -224,7 +224,6 @@ namespace RoR2.Achievements
         public virtual BodyIndex LookUpRequiredBodyIndex() => BodyIndex.None;
         public virtual void OnBodyRequirementMet() { }
         public virtual void OnBodyRequirementBroken() { }
-        protected bool meetsBodyRequirement => bodyMet;
 
         internal void CheckBody()
         {

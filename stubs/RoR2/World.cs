@@ -22,7 +22,6 @@ namespace RoR2
         public Sprite pickupIconSprite;
         public GameObject pickupModelPrefab;
         public ItemTier tier = ItemTier.NoTier;
-        public bool canRemove = true, hidden;
     }
 
     public class ExpansionDef : ScriptableObject { }
@@ -52,7 +51,6 @@ namespace RoR2
         internal static ItemDef[] defs = new ItemDef[0];
         public static readonly ResourceAvailability availability = new ResourceAvailability();
         public static int itemCount => defs.Length;
-        public static IEnumerable<ItemDef> allItemDefs => defs;
         public static ItemDef GetItemDef(ItemIndex index) => (int)index >= 0 && (int)index < defs.Length ? defs[(int)index] : null;
         public static ItemIndex FindItemIndex(string name) => defs.FirstOrDefault(d => d.name == name)?.itemIndex ?? ItemIndex.None;
     }
@@ -90,7 +88,6 @@ namespace RoR2
         public Color primaryColor;
         public float desiredSortPosition;
         public UnlockableDef unlockableDef;
-        public bool hidden;
     }
 
     public static class SurvivorCatalog

@@ -221,7 +221,6 @@ namespace UnityEngine
             c.Step();
             return c;
         }
-        public void StopAllCoroutines() => coroutines.Clear();
     }
 
     public sealed class Coroutine
@@ -291,7 +290,6 @@ namespace UnityEngine
         public Vector3 localPosition { get => localPos; set => localPos = value; }
         public Quaternion localRotation { get => localRot; set => localRot = value; }
         public Vector3 localScale { get => localScl; set => localScl = value; }
-        public Vector3 localEulerAngles { set => localRot = Quaternion.Euler(value); }
 
         public Matrix4x4 localToWorldMatrix => parentTransform
             ? parentTransform.localToWorldMatrix * Matrix4x4.TRS(localPos, localRot, localScl)
@@ -309,7 +307,6 @@ namespace UnityEngine
             set => localRot = parentTransform ? Quaternion.Inverse(parentTransform.rotation) * value : value;
         }
         public Vector3 lossyScale => parentTransform ? Vector3.Scale(parentTransform.lossyScale, localScl) : localScl;
-        public Vector3 eulerAngles { set => rotation = Quaternion.Euler(value); }
 
         public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
         public Vector3 right { get => rotation * Vector3.right; set => rotation = Quaternion.FromToRotation(Vector3.right, value); }
@@ -317,8 +314,6 @@ namespace UnityEngine
 
         public Vector3 TransformPoint(Vector3 p) => localToWorldMatrix.MultiplyPoint3x4(p);
         public Vector3 InverseTransformPoint(Vector3 p) => worldToLocalMatrix.MultiplyPoint3x4(p);
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
         public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
         public void LookAt(Vector3 worldPosition) => rotation = Quaternion.LookRotation(worldPosition - position);
         public void LookAt(Transform target) => LookAt(target.position);
@@ -356,9 +351,6 @@ namespace UnityEngine
         public int order { get; }
         public DefaultExecutionOrder(int order) { this.order = order; }
     }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class SerializeField : Attribute { }
 
     public static class Time
     {

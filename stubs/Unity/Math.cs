@@ -216,11 +216,6 @@ namespace UnityEngine
             m10 * p.x + m11 * p.y + m12 * p.z + m13,
             m20 * p.x + m21 * p.y + m22 * p.z + m23);
 
-        public Vector3 MultiplyVector(Vector3 p) => new Vector3(
-            m00 * p.x + m01 * p.y + m02 * p.z,
-            m10 * p.x + m11 * p.y + m12 * p.z,
-            m20 * p.x + m21 * p.y + m22 * p.z);
-
         public Matrix4x4 inverse
         {
             get
@@ -361,9 +356,7 @@ namespace UnityEngine
 
     public static class Random
     {
-        static System.Random rng = new System.Random(1);
-        /// <summary>Stand-in only: makes runs repeatable.</summary>
-        public static void InitState(int seed) => rng = new System.Random(seed);
+        static readonly System.Random rng = new System.Random(1);
         public static float value => (float)rng.NextDouble();
         public static float Range(float min, float max) => min + (max - min) * value;
         public static int Range(int min, int max) => max <= min ? min : rng.Next(min, max);

@@ -74,12 +74,6 @@ namespace UnityEngine
         }
     }
 
-    public class BoxCollider : Collider
-    {
-        public Vector3 size = Vector3.one;
-        internal override Vector3 LocalExtents => size * 0.5f;
-    }
-
     /// <summary>The flat ground every scene stands on.</summary>
     sealed class GroundCollider : Collider { }
 

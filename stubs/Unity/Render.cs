@@ -192,7 +192,6 @@ namespace UnityEngine
         public Color[] GetPixels() => (Color[])pixels.Clone();
         public void SetPixels(Color[] colors) => pixels = (Color[])colors.Clone();
         public void SetPixel(int x, int y, Color c) => pixels[y * width + x] = c;
-        public Color GetPixel(int x, int y) => pixels[y * width + x];
         public void Apply() { }
         /// <summary>Reads from RenderTexture.active, which is blank here.</summary>
         public void ReadPixels(Rect source, int destX, int destY) { }
@@ -292,9 +291,7 @@ namespace UnityEngine
         public float GetFloat(string name) => GetFloat(StringToHash(name));
         public float GetFloat(int id) => floats.TryGetValue(id, out float v) ? v : 0f;
         public void SetBool(string name, bool value) => bools[StringToHash(name)] = value;
-        public bool GetBool(string name) => bools.TryGetValue(StringToHash(name), out bool v) && v;
         public void SetLayerWeight(int layer, float weight) => layerWeights[layer] = weight;
-        public float GetLayerWeight(int layer) => layerWeights.TryGetValue(layer, out float w) ? w : 0f;
         public int GetLayerIndex(string layerName) => Array.IndexOf(layerNames, layerName);
         public bool IsInTransition(int layer) => false;
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) => new AnimatorStateInfo { state = layerStates.TryGetValue(layer, out string s) ? s : "" };
