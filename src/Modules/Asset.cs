@@ -37,7 +37,8 @@ namespace BastionMod.Modules
                 Log.Error("Effect " + resourceName + " is missing from the asset bundle.");
                 return null;
             }
-            EffectComponent component = effect.GetComponent<EffectComponent>() ?? effect.AddComponent<EffectComponent>();
+            EffectComponent component = effect.GetComponent<EffectComponent>();
+            if (!component) component = effect.AddComponent<EffectComponent>();
             component.soundName = soundName;
             component.parentToReferencedTransform = parentToTransform;
             Content.CreateAndAddEffectDef(effect);

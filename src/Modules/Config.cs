@@ -7,7 +7,8 @@ namespace BastionMod.Modules
     internal static class Config
     {
         /// <summary>
-        /// Binds an entry in the plugin's config file. requiresRestart only marks entries read once at load.
+        /// Binds an entry in the plugin's config file. Entries with requiresRestart are read once at load, so an
+        /// edit to them applies at the next start.
         /// </summary>
         internal static ConfigEntry<T> BindAndOptions<T>(string section, string key, T defaultValue, string description, bool requiresRestart = false)
         {
