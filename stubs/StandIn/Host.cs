@@ -36,8 +36,6 @@ namespace StandIn
 
         /// <summary>Runs once per frame after LateUpdate, for the stand-in game's own per-frame work.</summary>
         public static event Action afterFrame;
-        /// <summary>Runs on each fixed step after FixedUpdate, before physics.</summary>
-        public static event Action afterFixedUpdate;
 
         internal static void Register(GameObject go) { constructing.Remove(go); all.Add(go); }
         internal static IEnumerable<GameObject> SceneObjects() => all.Where(g => !g.destroyed).ToList();
@@ -163,7 +161,6 @@ namespace StandIn
             Time.time = Time.fixedTime;
             RunStarts();
             foreach (MonoBehaviour b in Running()) if (b.isActiveAndEnabled) Send(b, "FixedUpdate");
-            afterFixedUpdate?.Invoke();
             Physics.Simulate(Time.fixedDeltaTime);
             FlushDestroy();
             RunStarts();

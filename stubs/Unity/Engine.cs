@@ -18,12 +18,10 @@ namespace UnityEngine
     public static class Input
     {
         static readonly HashSet<KeyCode> pressed = new HashSet<KeyCode>();
-        static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
         public static bool GetKeyDown(KeyCode key) => pressed.Contains(key);
-        public static bool GetKey(KeyCode key) => held.Contains(key) || pressed.Contains(key);
-        /// <summary>Stand-in only: the key goes down for the coming frame, or is held until released.</summary>
+        public static bool GetKey(KeyCode key) => pressed.Contains(key);
+        /// <summary>Stand-in only: the key goes down (and is held) for the coming frame.</summary>
         public static void Press(KeyCode key) => pressed.Add(key);
-        public static void Hold(KeyCode key, bool down) { if (down) held.Add(key); else held.Remove(key); }
         internal static void EndFrame() => pressed.Clear();
     }
 
