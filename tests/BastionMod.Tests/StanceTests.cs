@@ -16,7 +16,7 @@ namespace BastionMod.Tests
             var lines = Start.In(Start.Folder(null, "Bastion - Balance|Overheat Ignite Chance = 100"),
                 "spawn LemurianBody 0,0,60", "tap utility", "wait 0.8", "move 1,0", "wait 0.5", "status", "move 0,0",
                 "aim 0,1,60", "hold primary", "wait 9", "status", "release primary", "wait 2", "hold primary", "wait 0.5",
-                "release primary", "tap utility", "wait 0.6", "status");
+                "release primary", "tap special", "wait 0.8", "status", "tap utility", "wait 0.8", "tap utility", "wait 0.6", "status");
             Assert.Contains(lines, l => l.Contains("buff +BastionTurretRoot on BastionRobot(Clone)"));
             // Rooted: 20 bonus armor, no walking.
             Assert.Contains(lines.After("wait 0.5"), l => l.Contains("armor 30.0 damage 14.00 attackSpeed 1.04 moveSpeed 0.00") && l.Contains("at (0.00,0.00,0.00)"));
@@ -32,8 +32,10 @@ namespace BastionMod.Tests
             // The spin winds down once firing stops.
             var again = lines.Between("wait 2", "release primary").With("] bullet ");
             Assert.True(again.Gaps().First() >= 0.3f);
-            Assert.Contains(lines.After("tap utility"), l => l.Contains("buff -BastionTurretRoot"));
-            Assert.Contains("skills BastionReconPrimary(1)", lines.After("tap utility").With("status ").Last());
+            // Special goes on to artillery, whose utility comes back to assault; the utility then returns to recon.
+            Assert.Contains("skills BastionArtilleryPrimary(3)/BastionHealSelf(1)/BastionArtilleryToAssault(1)/BastionArtilleryToRecon(1)", lines.After("tap special").With("status ").First());
+            Assert.Single(lines.After("tap special").With("buff -BastionTurretRoot"));
+            Assert.Contains("skills BastionReconPrimary(1)", lines.With("status ").Last());
         }
 
         [Fact]
@@ -41,7 +43,7 @@ namespace BastionMod.Tests
         {
             var lines = Start.In(Start.Unlocked(), "--loadout", "utility=1", "tap utility", "wait 0.8", "aim 30,0,5", "wait 0.1", "status",
                 "tap primary", "wait 0.8", "aim -3,0,20", "tap primary", "wait 0.8", "tap special", "wait 0.8", "status", "tap utility", "wait 0.8",
-                "status", "tap special", "wait 0.8", "status");
+                "status", "tap special", "wait 0.8", "status", "tap utility", "wait 0.5", "status");
             var shells = lines.With("projectile bombardShell");
             // Aimed 80 degrees right of the facing: clamped to 45. Inside the arc: toward the aim.
             float[] clamped = Start.Vector(shells[0], "dir"), free = Start.Vector(shells[1], "dir");
@@ -54,6 +56,8 @@ namespace BastionMod.Tests
             Assert.Contains("skills BastionBombardPrimary(1)/BastionHealSelf(1)/BastionBombardToRecon(1)/BastionBombardToArtillery(1)", statuses[2]);
             // Entering artillery again in form waits for the special banked when it was first entered.
             Assert.Contains("skills BastionBombardPrimary(1)", statuses[3]);
+            Assert.Contains("armor 10.0 damage 14.00 attackSpeed 1.04 moveSpeed 8.40", statuses[4]);
+            Assert.Contains("skills BastionReconPrimary(1)/BastionHealSelf(1)/BastionReconToBombard(1)", statuses[4]);
         }
 
         [Fact]
