@@ -209,6 +209,7 @@ namespace BepInEx.Configuration
                     sb.AppendLine($"{e.Definition.Key} = {ConfigEntryBase.Write(e.BoxedValue)}");
                 }
             }
+            if (!File.Exists(path)) Trace.Write("config file written: " + path);
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllText(path, sb.ToString());
         }

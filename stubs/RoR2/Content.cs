@@ -96,6 +96,10 @@ namespace RoR2.ContentManagement
             RoR2Content.Items.Feather = ItemCatalog.GetItemDef(ItemCatalog.FindItemIndex("Feather"));
             RoR2Content.Equipment.DroneBackup = EquipmentCatalog.defs.FirstOrDefault(d => d.name == "DroneBackup");
 
+            foreach (SurvivorDef survivor in SurvivorCatalog.defs)
+                Trace.Write($"survivor {survivor.cachedName} \"{Language.GetString(survivor.displayNameToken)}\": " + string.Join(", ", survivor.bodyPrefab.GetComponents<GenericSkill>()
+                    .Select(slot => slot.skillName + " (" + string.Join(", ", slot.skillFamily.variants.Select(v => v.skillDef.skillName)) + ")")));
+
             foreach (IContentPackProvider p in providers) Run(p.FinalizeAsync(new FinalizeAsyncArgs()));
             BodyCatalog.availability.MakeAvailable();
             ItemCatalog.availability.MakeAvailable();

@@ -10,8 +10,12 @@ namespace BastionMod.Tests
         public void TheModLoadsAndBas10IsASurvivor()
         {
             string game = Start.Folder();
+            File.Delete(Path.Combine(game, "BepInEx", "config", "com.Sysavan.BAS10.cfg"));
             var lines = Start.In(game, "status");
+            Assert.Contains(lines, l => l.Contains("Loading [BAS-10 1.0.0]"));
+            Assert.Contains(lines, l => l.Contains("config file written: " + Path.Combine(game, "BepInEx", "config", "com.Sysavan.BAS10.cfg")));
             Assert.Contains(lines, l => l.Contains("content com.Sysavan.BAS10: 1 bodies, 1 survivors, 4 skill families, 20 skills, 24 states, 1 items, 3 buffs, 4 projectiles, 2 effects, 12 unlockables"));
+            Assert.Contains(lines, l => l.EndsWith("survivor BastionRobot \"BAS-10\": Primary (BastionReconPrimary, BastionSniperPrimary, BastionShotgunPrimary), Secondary (BastionHealSelf, BastionGrenade), Utility (BastionReconToAssault, BastionReconToBombard), Special (BastionReconToArtillery, BastionReconToDroneArtillery)"));
             // 175 health and 12 damage from the settings, plus the Jade Thrinch he starts with (+20, +2).
             Assert.Contains(lines, l => l.Contains("status BastionRobot(Clone) \"BAS-10\" hp 195.0/195.0 armor 10.0 damage 14.00"));
             Assert.Contains(lines, l => l.Contains("skills BastionReconPrimary(1)/BastionHealSelf(1)/BastionReconToAssault(1)/BastionReconToArtillery(1)"));
