@@ -6,6 +6,14 @@ using UnityEngine;
 
 namespace BastionMod.Survivors.Bastion.Achievements
 {
+    /// <summary>Tracked on the server while BAS-10 is being played.</summary>
+    public abstract class BastionServerTrackedAchievement : BaseAchievement
+    {
+        public override BodyIndex LookUpRequiredBodyIndex() => BodyCatalog.FindBodyIndex("BastionRobot");
+        public override void OnBodyRequirementMet() { base.OnBodyRequirementMet(); SetServerTracked(true); }
+        public override void OnBodyRequirementBroken() { SetServerTracked(false); base.OnBodyRequirementBroken(); }
+    }
+
     /// <summary>Server tracked for anyone: awaken the dormant BAS-10. Unlocks the character.</summary>
     [RegisterAchievement(IDENTIFIER, UNLOCKABLE_IDENTIFIER, null, 5u, typeof(BastionUnlockAchievement.BastionUnlockServerAchievement))]
     public class BastionUnlockAchievement : BaseAchievement
@@ -71,14 +79,11 @@ namespace BastionMod.Survivors.Bastion.Achievements
 
     /// <summary>Server tracked: kill a teleporter boss within 10 seconds of the teleporter summoning it.</summary>
     [RegisterAchievement(IDENTIFIER, UNLOCKABLE_IDENTIFIER, null, 10, typeof(BastionQuickKillAchievement.QuickKillServerAchievement))]
-    public class BastionQuickKillAchievement : BaseAchievement
+    public class BastionQuickKillAchievement : BastionServerTrackedAchievement
     {
         public const string IDENTIFIER = "SYSAVAN_BASTION_QUICK_KILL_ACHIEVEMENT";
         public const string UNLOCKABLE_IDENTIFIER = "SYSAVAN_BASTION_QUICK_KILL_UNLOCKABLE";
         public const float Window = 10f;
-        public override BodyIndex LookUpRequiredBodyIndex() => BodyCatalog.FindBodyIndex("BastionRobot");
-        public override void OnBodyRequirementMet() { base.OnBodyRequirementMet(); SetServerTracked(true); }
-        public override void OnBodyRequirementBroken() { SetServerTracked(false); base.OnBodyRequirementBroken(); }
 
         public class QuickKillServerAchievement : BaseServerAchievement
         {
@@ -113,14 +118,11 @@ namespace BastionMod.Survivors.Bastion.Achievements
 
     /// <summary>Server tracked: activate The Back-up with 2 or more mechanical allies alive.</summary>
     [RegisterAchievement(IDENTIFIER, UNLOCKABLE_IDENTIFIER, null, 10, typeof(BastionDroneBuddyAchievement.DroneBuddyServerAchievement))]
-    public class BastionDroneBuddyAchievement : BaseAchievement
+    public class BastionDroneBuddyAchievement : BastionServerTrackedAchievement
     {
         public const string IDENTIFIER = "SYSAVAN_BASTION_DRONEBUDDY_ACHIEVEMENT";
         public const string UNLOCKABLE_IDENTIFIER = "SYSAVAN_BASTION_DRONEBUDDY_UNLOCKABLE";
         public const int RequiredAllies = 2;
-        public override BodyIndex LookUpRequiredBodyIndex() => BodyCatalog.FindBodyIndex("BastionRobot");
-        public override void OnBodyRequirementMet() { base.OnBodyRequirementMet(); SetServerTracked(true); }
-        public override void OnBodyRequirementBroken() { SetServerTracked(false); base.OnBodyRequirementBroken(); }
 
         public class DroneBuddyServerAchievement : BaseServerAchievement
         {
@@ -151,14 +153,11 @@ namespace BastionMod.Survivors.Bastion.Achievements
 
     /// <summary>Server tracked: kill 5 or more enemies with one bombard or artillery shell.</summary>
     [RegisterAchievement(IDENTIFIER, UNLOCKABLE_IDENTIFIER, null, 10, typeof(BastionBombardMultiAchievement.BombardMultiServerAchievement))]
-    public class BastionBombardMultiAchievement : BaseAchievement
+    public class BastionBombardMultiAchievement : BastionServerTrackedAchievement
     {
         public const string IDENTIFIER = "SYSAVAN_BASTION_BOMBARDMULTI_ACHIEVEMENT";
         public const string UNLOCKABLE_IDENTIFIER = "SYSAVAN_BASTION_BOMBARDMULTI_UNLOCKABLE";
         public const int RequiredKills = 5;
-        public override BodyIndex LookUpRequiredBodyIndex() => BodyCatalog.FindBodyIndex("BastionRobot");
-        public override void OnBodyRequirementMet() { base.OnBodyRequirementMet(); SetServerTracked(true); }
-        public override void OnBodyRequirementBroken() { SetServerTracked(false); base.OnBodyRequirementBroken(); }
 
         public class BombardMultiServerAchievement : BaseServerAchievement
         {
@@ -193,15 +192,12 @@ namespace BastionMod.Survivors.Bastion.Achievements
 
     /// <summary>Server tracked: kill 5 enemies in a row while below 25% health.</summary>
     [RegisterAchievement(IDENTIFIER, UNLOCKABLE_IDENTIFIER, null, 10, typeof(BastionLastResortAchievement.LastResortServerAchievement))]
-    public class BastionLastResortAchievement : BaseAchievement
+    public class BastionLastResortAchievement : BastionServerTrackedAchievement
     {
         public const string IDENTIFIER = "SYSAVAN_BASTION_LASTRESORT_ACHIEVEMENT";
         public const string UNLOCKABLE_IDENTIFIER = "SYSAVAN_BASTION_LASTRESORT_UNLOCKABLE";
         public const int RequiredKills = 5;
         public const float HealthFraction = 0.25f;
-        public override BodyIndex LookUpRequiredBodyIndex() => BodyCatalog.FindBodyIndex("BastionRobot");
-        public override void OnBodyRequirementMet() { base.OnBodyRequirementMet(); SetServerTracked(true); }
-        public override void OnBodyRequirementBroken() { SetServerTracked(false); base.OnBodyRequirementBroken(); }
 
         public class LastResortServerAchievement : BaseServerAchievement
         {
@@ -233,13 +229,10 @@ namespace BastionMod.Survivors.Bastion.Achievements
 
     /// <summary>Server tracked: complete the event on Prime Meridian.</summary>
     [RegisterAchievement(IDENTIFIER, UNLOCKABLE_IDENTIFIER, null, 10, typeof(BastionMeridianAchievement.MeridianServerAchievement))]
-    public class BastionMeridianAchievement : BaseAchievement
+    public class BastionMeridianAchievement : BastionServerTrackedAchievement
     {
         public const string IDENTIFIER = "SYSAVAN_BASTION_MERIDIAN_ACHIEVEMENT";
         public const string UNLOCKABLE_IDENTIFIER = "SYSAVAN_BASTION_MERIDIAN_UNLOCKABLE";
-        public override BodyIndex LookUpRequiredBodyIndex() => BodyCatalog.FindBodyIndex("BastionRobot");
-        public override void OnBodyRequirementMet() { base.OnBodyRequirementMet(); SetServerTracked(true); }
-        public override void OnBodyRequirementBroken() { SetServerTracked(false); base.OnBodyRequirementBroken(); }
 
         public class MeridianServerAchievement : BaseServerAchievement
         {
@@ -265,13 +258,10 @@ namespace BastionMod.Survivors.Bastion.Achievements
 
     /// <summary>Server tracked: defeat what lies beyond the door of Soulbound Threshold.</summary>
     [RegisterAchievement(IDENTIFIER, UNLOCKABLE_IDENTIFIER, null, 10, typeof(BastionUltimaAchievement.UltimaServerAchievement))]
-    public class BastionUltimaAchievement : BaseAchievement
+    public class BastionUltimaAchievement : BastionServerTrackedAchievement
     {
         public const string IDENTIFIER = "SYSAVAN_BASTION_ULTIMA_ACHIEVEMENT";
         public const string UNLOCKABLE_IDENTIFIER = "SYSAVAN_BASTION_ULTIMA_UNLOCKABLE";
-        public override BodyIndex LookUpRequiredBodyIndex() => BodyCatalog.FindBodyIndex("BastionRobot");
-        public override void OnBodyRequirementMet() { base.OnBodyRequirementMet(); SetServerTracked(true); }
-        public override void OnBodyRequirementBroken() { SetServerTracked(false); base.OnBodyRequirementBroken(); }
 
         public class UltimaServerAchievement : BaseServerAchievement
         {
