@@ -13,9 +13,10 @@ namespace BastionMod.Survivors.Bastion.SkillStates
     public class AssaultPrimary : BaseSkillState
     {
         /// <summary>
-        /// The cycle at full spin. At no spin the gun fires at MinigunMinRate of that rate: 0.1 / 0.25 = 0.4 s.
+        /// The cycle at full spin. At no spin the gun fires at MinigunMinRate of that rate: 0.05 / 0.25 = 0.2 s, within
+        /// BastionController.MinigunSpinGrace, so the spin each shot adds is kept until the next.
         /// </summary>
-        public float baseDuration = 0.1f;
+        public float baseDuration = 0.05f;
         private float duration;
 
         public float procCoef = 0.75f;

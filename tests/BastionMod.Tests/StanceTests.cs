@@ -21,17 +21,18 @@ namespace BastionMod.Tests
             // Rooted: 20 bonus armor, no walking.
             Assert.Contains(lines.After("wait 0.5"), l => l.Contains("armor 30.0 damage 14.00 attackSpeed 1.04 moveSpeed 0.00") && l.Contains("at (0.00,0.00,0.00)"));
             var shots = lines.Between("hold primary", "release primary").With("] bullet ");
-            // 87.5% of 14, raised by attack speed 1.04; the cycle shortens from 0.4 s toward 0.1 s.
+            // 87.5% of 14, raised by attack speed 1.04; the cycle shortens from 0.2 s to its full spin in about 2 s.
             Assert.All(shots, s => Assert.Contains("bullet x1 damage 12.74", s));
             float[] gaps = shots.Gaps();
-            Assert.True(gaps.First() >= 0.38f && gaps.Last() <= 0.15f, string.Join(" ", gaps));
+            float fullSpinAt = gaps.TakeWhile(g => g > gaps.Last() + 0.01f).Sum();
+            Assert.True(gaps.First() >= 0.22f && gaps.Last() <= 0.09f && fullSpinAt >= 1.8f && fullSpinAt <= 2.4f, string.Join(" ", gaps));
             // The barrel heats up to the threshold; from there bullets ignite.
             Assert.True(Start.Number(lines.After("wait 9").With("status ").First(), "barrel glow") > 0.95f);
             Assert.Contains(shots, s => s.Contains("type IgniteOnHit"));
             Assert.DoesNotContain(shots.Take(10), s => s.Contains("type IgniteOnHit"));
             // The spin winds down once firing stops.
             var again = lines.Between("wait 2", "release primary").With("] bullet ");
-            Assert.True(again.Gaps().First() >= 0.3f);
+            Assert.True(again.Gaps().First() >= 0.22f);
             // Special goes on to artillery, whose utility comes back to assault; the utility then returns to recon.
             Assert.Contains("skills BastionArtilleryPrimary(3)/BastionHealSelf(1)/BastionArtilleryToAssault(1)/BastionArtilleryToRecon(1)", lines.After("tap special").With("status ").First());
             Assert.Single(lines.After("tap special").With("buff -BastionTurretRoot"));
