@@ -55,6 +55,7 @@ static class Program
         foreach (string pair in (Opt("loadout") ?? "").Split(',').Where(p => p.Contains("=")))
             loadout.SetSkillVariant(body, Array.IndexOf(slots, pair.Split('=')[0]), uint.Parse(pair.Split('=')[1]));
         if (Opt("skin") != null) loadout.SetSkinIndex(body, uint.Parse(Opt("skin")));
+        loadout.EnforceUnlockables(Game.User.userProfile);
         if (options.ContainsKey("select")) SelectScreen(Game.Survivor(bodyPrefab.name), loadout);
 
         Game.StartRun(bodyPrefab, loadout, Opt("difficulty") == "monsoon" ? DifficultyIndex.Hard : DifficultyIndex.Normal, !options.ContainsKey("no-dlc2"));
@@ -78,6 +79,7 @@ static class Program
         }
         var defs = BastionMod.Survivors.Bastion.BastionStaticValues.TurretDef;
         var artillery = BastionMod.Survivors.Bastion.BastionStaticValues.ArtilleryDef;
+        Trace.Write("preview bird " + display.GetComponent<ChildLocator>().FindChild("Ganamede").GetComponentInChildren<Renderer>(true).sharedMaterial.name);
         Trace.Write($"preview stances: turret {defs.primary?.skillName}/{defs.utility?.skillName}/{defs.special?.skillName}, artillery {artillery.primary?.skillName}/{artillery.utility?.skillName}/{artillery.special?.skillName}");
         Object.Destroy(display);
         Host.Step();
@@ -131,7 +133,7 @@ static class Program
                 for (int i = 0; i < frames; i++) Frame();
                 break;
             case "give": Game.Player.inventory.GiveItem(ItemCatalog.FindItemIndex(a[1]), a.Length > 2 ? int.Parse(a[2]) : 1); break;
-            case "equip": body.GetComponent<EquipmentSlot>().equipmentIndex = EquipmentCatalog.FindEquipmentIndex(a[1]); break;
+            case "equip": body.inventory.SetEquipmentIndex(EquipmentCatalog.FindEquipmentIndex(a[1])); break;
             case "use": body.GetComponent<EquipmentSlot>().ExecuteIfReady(); break;
             case "spawn": Game.SpawnMonster(a[1], Vec(a[2]), a.Length > 3 && a[3] == "boss"); break;
             case "place": Game.Place(a[1] == "chest" ? "Prefabs/NetworkedObjects/Chest1" : "Prefabs/NetworkedObjects/PressurePlate", Vec(a[2])); break;

@@ -235,7 +235,7 @@ namespace RoR2
         {
             if (dead) return;
             float armor = body ? body.armor : 0f;
-            float dealt = info.damage * (armor >= 0f ? 100f / (100f + armor) : 2f - 100f / (100f - armor));
+            float dealt = info.damage * (info.crit ? 2f : 1f) * (armor >= 0f ? 100f / (100f + armor) : 2f - 100f / (100f - armor));
             health -= dealt;
             Trace.Write($"damage {dealt:F2} to {name}{(info.crit ? " (crit)" : "")}{(info.damageType.damageType != 0 ? " [" + info.damageType + "]" : "")} ({Math.Max(0f, health):F1}/{fullHealth:F1})");
             if ((info.damageType.damageType & DamageType.IgniteOnHit) != 0) Trace.Write("ignite " + name);
@@ -314,6 +314,14 @@ namespace RoR2
             if (index == ItemIndex.None || count == 0) return;
             items[index] = Math.Max(0, GetItemCount(index) + count);
             Trace.Write($"item {(count > 0 ? "+" : "")}{count} {ItemCatalog.GetItemDef(index)?.name} for {name} ({items[index]})");
+            Changed();
+        }
+
+        public EquipmentIndex currentEquipmentIndex { get; private set; } = EquipmentIndex.None;
+        public void SetEquipmentIndex(EquipmentIndex index) { currentEquipmentIndex = index; Changed(); }
+
+        void Changed()
+        {
             onInventoryChanged?.Invoke();
             CharacterBody body = GetComponent<CharacterMaster>()?.GetBody();
             if (body) body.OnInventoryChanged();

@@ -1,5 +1,5 @@
-// Stand-in for the game's character models: item display rule sets applied to a model as the body's items
-// change, skins and their application, and the HUD pieces the mod asks for (crosshair overrides, pings).
+// Stand-in for the game's character models: item display rule sets applied to a model as the body's items and
+// equipment change, skins and their application, and the HUD pieces the mod asks for (crosshair overrides, pings).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -64,6 +64,8 @@ namespace RoR2
             if (runtimeItemRuleGroups == null) GenerateRuntimeValues();
             return (int)index < runtimeItemRuleGroups.Length ? runtimeItemRuleGroups[(int)index] : DisplayRuleGroup.empty;
         }
+
+        internal DisplayRuleGroup For(EquipmentDef equipment) => Array.Find(keyAssetRuleGroups, g => g.keyAsset == equipment).displayRuleGroup;
     }
 
     public class CharacterModel : MonoBehaviour
@@ -78,6 +80,8 @@ namespace RoR2
         public RendererInfo[] baseRendererInfos = new RendererInfo[0];
         public ItemDisplayRuleSet itemDisplayRuleSet;
         readonly Dictionary<ItemIndex, List<GameObject>> displays = new Dictionary<ItemIndex, List<GameObject>>();
+        EquipmentIndex shownEquipment = EquipmentIndex.None;
+        List<GameObject> equipmentDisplays = new List<GameObject>();
 
         void Awake() { if (!body) body = GetComponentInParent<CharacterBody>(); }
 
@@ -90,7 +94,7 @@ namespace RoR2
 
         void OnDestroy() { if (body) body.onInventoryChanged -= UpdateDisplays; }
 
-        /// <summary>Shows each held item's display rules on the model's child locator entries, and drops those no longer held.</summary>
+        /// <summary>Shows the display rules of each held item and of the equipment on the model's child locator entries, and drops those no longer held.</summary>
         void UpdateDisplays()
         {
             Inventory inventory = body ? body.inventory : null;
@@ -99,28 +103,35 @@ namespace RoR2
             {
                 var index = (ItemIndex)i;
                 bool held = inventory.GetItemCount(index) > 0, shown = displays.ContainsKey(index);
-                if (held && !shown)
-                {
-                    var list = new List<GameObject>();
-                    foreach (ItemDisplayRule rule in itemDisplayRuleSet.For(index).rules ?? new ItemDisplayRule[0])
-                    {
-                        Transform parent = GetComponent<ChildLocator>()?.FindChild(rule.childName);
-                        if (!parent || !rule.followerPrefab) continue;
-                        GameObject d = Object.Instantiate(rule.followerPrefab, parent);
-                        d.transform.localPosition = rule.localPos;
-                        d.transform.localRotation = Quaternion.Euler(rule.localAngles);
-                        d.transform.localScale = rule.localScale;
-                        list.Add(d);
-                        Trace.Write($"display {rule.followerPrefab.name} on {name}/{rule.childName} for {ItemCatalog.GetItemDef(index).name}");
-                    }
-                    displays[index] = list;
-                }
+                if (held && !shown) displays[index] = Show(itemDisplayRuleSet.For(index), ItemCatalog.GetItemDef(index).name);
                 else if (!held && shown)
                 {
                     foreach (GameObject d in displays[index]) Destroy(d);
                     displays.Remove(index);
                 }
             }
+            if (inventory.currentEquipmentIndex == shownEquipment) return;
+            foreach (GameObject d in equipmentDisplays) Destroy(d);
+            shownEquipment = inventory.currentEquipmentIndex;
+            EquipmentDef equipment = EquipmentCatalog.GetEquipmentDef(shownEquipment);
+            equipmentDisplays = equipment ? Show(itemDisplayRuleSet.For(equipment), equipment.name) : new List<GameObject>();
+        }
+
+        List<GameObject> Show(DisplayRuleGroup group, string what)
+        {
+            var list = new List<GameObject>();
+            foreach (ItemDisplayRule rule in group.rules ?? new ItemDisplayRule[0])
+            {
+                Transform parent = GetComponent<ChildLocator>()?.FindChild(rule.childName);
+                if (!parent || !rule.followerPrefab) continue;
+                GameObject d = Object.Instantiate(rule.followerPrefab, parent);
+                d.transform.localPosition = rule.localPos;
+                d.transform.localRotation = Quaternion.Euler(rule.localAngles);
+                d.transform.localScale = rule.localScale;
+                list.Add(d);
+                Trace.Write($"display {rule.followerPrefab.name} on {name}/{rule.childName} for {what}");
+            }
+            return list;
         }
     }
 

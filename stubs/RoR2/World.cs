@@ -111,8 +111,8 @@ namespace RoR2
     public class EquipmentSlot : MonoBehaviour
     {
         public static event Action<EquipmentSlot, EquipmentIndex> onServerEquipmentActivated;
-        public EquipmentIndex equipmentIndex = EquipmentIndex.None;
         public CharacterBody characterBody => GetComponent<CharacterBody>();
+        public EquipmentIndex equipmentIndex => characterBody && characterBody.inventory ? characterBody.inventory.currentEquipmentIndex : EquipmentIndex.None;
 
         public bool ExecuteIfReady()
         {

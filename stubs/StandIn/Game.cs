@@ -92,6 +92,16 @@ namespace StandIn
         {
             GameObject display = Object.Instantiate(survivor.displayPrefab);
             foreach (var preview in display.GetComponentsInChildren<CharacterSelectSurvivorPreviewDisplayController>()) preview.networkUser = User.currentNetworkUser;
+            // the preview wears the skin of each loadout that reaches it while it is shown
+            Action<NetworkUser> wear = null;
+            wear = user =>
+            {
+                if (!display) { NetworkUser.onLoadoutChangedGlobal -= wear; return; }
+                var loadout = new Loadout();
+                user.networkLoadout.CopyLoadout(loadout);
+                display.GetComponentInChildren<ModelSkinController>()?.ApplySkin((int)loadout.GetSkinIndex(survivor.bodyPrefab.GetComponent<CharacterBody>().bodyIndex));
+            };
+            NetworkUser.onLoadoutChangedGlobal += wear;
             return display;
         }
     }

@@ -139,9 +139,9 @@ namespace UnityEngine
             Vector3 m = o - c;
             float b = Vector3.Dot(m, d), cc = m.sqrMagnitude - r * r;
             t = 0f;
-            if (cc <= 0f) return true;
             float disc = b * b - cc;
-            if (b > 0f || disc < 0f) return false;
+            // as in Unity, a ray that starts inside or on a collider does not hit it
+            if (cc <= 0f || b > 0f || disc < 0f) return false;
             t = -b - (float)Math.Sqrt(disc);
             return true;
         }

@@ -64,13 +64,14 @@ namespace BastionMod.Tests
         [Fact]
         public void ArtilleryDropsThreeShellsOnTheMarkerThenGoesBack()
         {
-            var lines = Start.Example("tap special", "wait 0.8", "aim 0,0,8", "wait 0.1", "status", "hold primary", "wait 3.5", "status",
+            var lines = Start.Example("spawn LemurianBody 0,0,10", "tap special", "wait 0.8", "aim 0,0.5,10", "wait 0.1", "status", "hold primary", "wait 3.5", "status",
                 "release primary", "tap utility", "wait 0.8", "status", "tap special", "wait 0.6", "status", "tap special", "wait 0.8", "status");
             float[] marker = Start.Vector(lines.With("marker at").First(), "marker at");
             Assert.Contains("scale 5.2", lines.With("marker at").First()); // the artillery shell's blast radius
             var shells = lines.With("projectile artilleryShell");
             Assert.Equal(3, shells.Count);
             Assert.All(shells, s => Assert.Contains("dir (0.00,-1.00,0.00) speed 500 damage 140.00", s)); // 1000% of 14, from above
+            Assert.All(shells, s => Assert.True(Start.Vector(s, "from")[1] > 100f, s)); // aimed at an enemy, still from the sky
             Assert.All(lines.With("blast at"), b => Assert.InRange(Start.Vector(b, "blast at")[2], marker[2] - 0.5f, marker[2] + 0.5f));
             var statuses = lines.With("status ");
             Assert.Contains("BastionArtilleryPrimary(0)", statuses[1]);
@@ -82,7 +83,7 @@ namespace BastionMod.Tests
         [Fact]
         public void DeployDropsACapsuleWhoseFourDronesDecayAndBlast()
         {
-            var lines = Start.In(Start.Unlocked(), "--loadout", "special=1", "tap special", "wait 0.8", "aim 0,0,10", "tap primary", "wait 2", "status", "wait 21");
+            var lines = Start.In(Start.Unlocked(), "--loadout", "special=1", "spawn LemurianBody 0,0,18", "tap special", "wait 0.8", "aim 0,0,10", "tap primary", "wait 2", "status", "wait 21");
             Assert.Single(lines.With("projectile droneShell"));
             var drones = lines.With("spawn BastionGunnerDrone(Clone)");
             Assert.Equal(4, drones.Count);
@@ -98,6 +99,7 @@ namespace BastionMod.Tests
             // 20 s later they decay, and each dying drone blasts.
             Assert.Equal(4, lines.With("death BastionGunnerDrone(Clone)").Count);
             Assert.Equal(4, lines.With("radius 2 damage 4.00 crit by BastionGunnerDrone(Clone)").Count);
+            Assert.Contains(lines, l => l.Contains("damage 8.00 to LemurianBody(Clone) (crit)")); // a crit deals double
         }
 
         [Fact]

@@ -67,7 +67,7 @@ namespace BastionMod.Tests
         [Fact]
         public void ThePreviewPulsesAndSetsTheStancesFromTheChosenVariants()
         {
-            var lines = Start.In(Start.Unlocked(), "--select", "--loadout", "utility=1,special=1");
+            var lines = Start.In(Start.Unlocked(), "--select", "--loadout", "utility=1,special=1", "--skin", "4");
             Assert.Contains(lines, l => l.Contains("sound BAS10_Transform @BastionDisplay(Clone)"));
             Assert.Contains(lines, l => l.Contains("sound BAS10_ShotgunReady @BastionDisplay(Clone)"));
             var pulse = lines.With("preview lights");
@@ -75,19 +75,22 @@ namespace BastionMod.Tests
             Assert.EndsWith("RGBA(0.300, 0.900, 0.500, 1.000)", pulse.Last());
             Assert.Contains(lines, l => l.Contains("preview stances: turret BastionBombardPrimary/BastionBombardToRecon/BastionBombardToArtillery, artillery BastionArtilleryDronePrimary/BastionArtilleryToBombard/BastionArtilleryToRecon"));
 
-            var plain = Start.Example("--select");
+            Assert.Contains(lines, l => l.Contains("preview bird matGanymedeVulture")); // the preview wears the chosen skin
+            // A fresh profile's locked variant is dropped before the preview sees it.
+            var plain = Start.Example("--select", "--loadout", "utility=1");
             Assert.Contains(plain, l => l.Contains("preview stances: turret BastionAssaultPrimary/BastionAssaultToRecon/BastionAssaultToArtillery, artillery BastionArtilleryPrimary/BastionArtilleryToAssault/BastionArtilleryToRecon"));
         }
 
         [Fact]
         public void ItemsShowOnHisAnchorsAndModdedScepterDisplaysAreBlanked()
         {
-            var lines = Start.Example("--with", "scepter", "give ArmorPlate", "give ITEM_ANCIENT_SCEPTER", "give FallBoots", "wait 0.1", "give ArmorPlate -1");
+            var lines = Start.Example("--with", "scepter", "give ArmorPlate", "give ITEM_ANCIENT_SCEPTER", "give FallBoots", "equip Crowdfunder", "wait 0.1", "give ArmorPlate -1");
             Assert.Contains(lines, l => l.Contains("IDRS: blanked modded item display 'ITEM_ANCIENT_SCEPTER' on BastionRobot."));
             Assert.Contains(lines, l => l.Contains("display DisplayRepulsionArmorPlate on mdlBastion/Head for ArmorPlate"));
             Assert.Contains(lines, l => l.Contains("display DisplayGravBoots on mdlBastion/FootL for FallBoots"));
             Assert.Contains(lines, l => l.Contains("display DisplayGravBoots on mdlBastion/FootR for FallBoots"));
             Assert.Empty(lines.With("for ITEM_ANCIENT_SCEPTER"));
+            Assert.Contains(lines, l => l.Contains("display DisplayGoldGat on mdlBastion/Turret for Crowdfunder")); // equipment too
             Assert.Contains(lines, l => l.Contains("IDRS: key 'BFG' not available"));
         }
     }
