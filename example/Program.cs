@@ -178,14 +178,20 @@ static class Program
             Trace.F(body.transform.position), skills, renderers.Count(r => r.enabled && !r.forceRenderingOff), renderers.Length)
             + (lights ? " lights " + lights.sharedMaterial.GetColor("_EmColor") : "")
             + (barrel ? string.Format(CultureInfo.InvariantCulture, " barrel glow {0:F2} {1}", barrel.sharedMaterial.GetFloat("_EmPower"), barrel.sharedMaterial.GetColor("_EmColor")) : ""));
+        // The meshes the model draws (skins, kit parts, treads) and the bones that emotes and the treads pose.
+        Transform head = model.Find("Waist/Torso/Head"), leg = model.Find("Waist/RearLeg.L");
+        Trace.Write($"model wears {Meshes(model.GetComponentsInChildren<SkinnedMeshRenderer>().Where(r => r.enabled && !r.forceRenderingOff))}"
+            + (head && leg ? $" head scale {Trace.F(head.localScale)} leg scale {Trace.F(leg.localScale)}" : ""));
         // What else is drawn in the world: the artillery marker, and the spent casings by kind.
         foreach (GameObject marker in Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Where(g => g.name.StartsWith("HuntressArrowRainIndicator")))
             Trace.Write($"marker at {Trace.F(marker.transform.position)} scale {marker.transform.localScale.x:F1}");
         foreach (LineRenderer line in Object.FindObjectsOfType<LineRenderer>().Where(l => l.enabled))
             Trace.Write($"line {line.name} {line.positionCount} points from {Trace.F(line.GetPosition(0))} to {Trace.F(line.GetPosition(line.positionCount - 1))}");
         foreach (Renderer bird in Object.FindObjectsOfType<SkinnedMeshRenderer>().Where(r => r.name == "GanymedeMesh"))
-            Trace.Write($"bird at {Trace.F(bird.transform.position)} in {bird.sharedMaterial.name}{(bird.GetComponentInParent<CharacterBody>() ? "" : " under " + bird.transform.root.name)}");
+            Trace.Write($"bird at {Trace.F(bird.transform.position)} wearing {Meshes(bird.GetComponentsInChildren<SkinnedMeshRenderer>())} in {bird.sharedMaterial.name}{(bird.GetComponentInParent<CharacterBody>() ? "" : " under " + bird.transform.root.name)}");
         foreach (var kind in Object.FindObjectsOfType<MeshRenderer>().Where(r => r.name == "BastionCasing").GroupBy(r => r.sharedMaterial.name))
             Trace.Write($"casings {kind.Key} x{kind.Count()}");
     }
+
+    static string Meshes(IEnumerable<SkinnedMeshRenderer> renderers) => string.Join(",", renderers.Where(r => r.sharedMesh).Select(r => r.sharedMesh.name));
 }

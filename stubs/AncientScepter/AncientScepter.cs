@@ -34,7 +34,7 @@ namespace AncientScepter
         public bool RegisterScepterSkill(SkillDef replacingDef, string targetBodyName, SkillDef targetDef)
         {
             skills.Add((replacingDef, targetBodyName, targetDef));
-            Trace.Write($"AncientScepter: {replacingDef.skillName} replaces {targetDef.skillName} on {targetBodyName}");
+            Trace.Write($"AncientScepter: {replacingDef.skillName} replaces {targetDef.skillName} on {targetBodyName}{(replacingDef.icon ? ", icon " + replacingDef.icon.name : "")}");
             return true;
         }
 

@@ -10,12 +10,18 @@ namespace BastionMod.Tests
         [Fact]
         public void EmotesPlayWithTheirSoundsAndCameraUntilMovingAndNeverWhileRootedOrAirborne()
         {
-            var lines = Start.Example("key Alpha1", "wait 0.5", "move 1,0", "wait 0.1", "move 0,0", "key Alpha2", "wait 1.1", "tap primary",
-                "wait 0.2", "key Alpha3", "wait 0.5", "move 1,0", "wait 0.1", "move 0,0", "give BastionGanymede -1", "key Alpha3", "wait 3",
+            var lines = Start.Example("key Alpha1", "wait 0.5", "status", "move 1,0", "wait 0.1", "move 0,0", "key Alpha2", "wait 1.1", "tap primary",
+                "wait 0.2", "key Alpha3", "wait 2", "status", "move 1,0", "wait 0.1", "move 0,0", "wait 2", "status", "give BastionGanymede -1", "key Alpha3", "wait 3",
                 "move 1,0", "wait 0.1", "move 0,0", "tap utility", "wait 0.8", "key Alpha1", "wait 0.2", "tap utility", "wait 0.5", "jump", "key Alpha1", "wait 0.5");
             Assert.Single(lines.Between("key Alpha1", "move 1,0").With("sound Play_MULT_shift_end"));
             Assert.Single(lines.Between("key Alpha1", "move 1,0").With("camera override on BastionRobot(Clone): (0.00,0.50,-11.00) over 0.6s"));
             Assert.Single(lines.Between("move 1,0", "move 0,0").With("camera override removed"));
+            // The clips load and pose the model: Rest folds the head; Bird Moment perches the bird at his feet until it ends.
+            Assert.Empty(lines.With("failed to load"));
+            Assert.Contains("head scale (1.00,0.50,1.00)", lines.With("model wears").First());
+            var birds = lines.With("bird at");
+            Assert.Equal(Start.Vector(lines.With("status ")[1], " at "), Start.Vector(birds[1], "bird at"));
+            Assert.True(Start.Vector(birds[2], "bird at")[1] > 3f, birds[2]);
             // Robot Dance steps on a 0.5 s beat; a skill ends it.
             var steps = lines.Between("key Alpha2", "tap primary").With("sound Play_engi_R_walkingTurret_step");
             Assert.Equal(3, steps.Count);

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Xunit;
 
@@ -17,15 +18,23 @@ namespace BastionMod.Tests
         public void SkinsAreLockedUnlessUnlockAllSkinsAndEachWearsItsEffects()
         {
             string game = Start.Folder(null, "Bastion|Unlock All Skins = true");
-            string Bird(int skin) => Start.In(game, "--skin", skin.ToString(), "wait 0.1", "status").With("bird at").Single();
+            List<string> Run(int skin, params string[] more) => Start.In(game, new[] { "--skin", skin.ToString(), "wait 0.1", "status" }.Concat(more).ToArray());
+            string Bird(int skin) => Run(skin).With("bird at").Single();
             Assert.EndsWith("in matGanymede under ganamede(Clone)", Bird(0));
             Assert.EndsWith("in matGanymedeGanymede under ganamede(Clone)", Bird(1));
             Assert.EndsWith("in matGanymedeGold under ganamede(Clone)", Bird(2));
-            Assert.EndsWith("in matGanymedeVulture under ganamede(Clone)", Bird(4));
-            Assert.EndsWith("in matGanymede under ganamede(Clone)", Bird(5));
+            // Roost: the wire mesh and kit parts, the stowed one hidden while Rest folds the head; the baby vulture bird.
+            var roost = Run(4, "key Alpha1", "wait 0.5", "status");
+            Assert.EndsWith("wearing meshGanymede.purge.Wire,PurgePart in matGanymedeVulture under ganamede(Clone)", roost.With("bird at").First());
+            Assert.Contains("model wears meshBastion.purge.Wire,PurgePart,PurgeStowedPart head", roost.With("model wears").First());
+            Assert.Contains("model wears meshBastion.purge.Wire,PurgePart head scale (1.00,0.50,1.00)", roost.With("model wears").Last());
+            var meridian = Run(5);
+            Assert.EndsWith("in matGanymede under ganamede(Clone)", meridian.With("bird at").Single());
+            Assert.Contains("model wears meshBastion.meridian.Wire head", meridian.With("model wears").Single());
 
             var hollow = Start.In(game, "--skin", "6", "hold primary", "wait 1", "status");
             Assert.Contains(hollow, l => l.Contains("skin skinBastionHollow on mdlBastion"));
+            Assert.Contains(hollow, l => l.Contains("model wears meshBastion.hollowfloat.Wire head"));
             Assert.Empty(hollow.With("casings"));
 
             // Overheated, the Mk. II barrel glows white; the default keeps its own colour.
@@ -56,12 +65,12 @@ namespace BastionMod.Tests
         public void TheHurtboxAndCoreMoveToTheVisibleModelsMiddleLoggedOnce()
         {
             var lines = Start.Example("stage blackbeach", "status");
-            Assert.Single(lines.With("[BAS10_HITBOX] visibleMesh worldBounds c=(0.000,1.300,0.000) size=(1.600,2.600,1.600)"));
-            Assert.Single(lines.With("[BAS10_HITBOX] corePosition BEFORE (null->transform.position) -> AFTER (0.000,1.300,0.000)"));
+            Assert.Single(lines.With("[BAS10_HITBOX] visibleMesh worldBounds c=(0.000,1.000,-0.300) size=(3.000,3.200,3.500)"));
+            Assert.Single(lines.With("[BAS10_HITBOX] corePosition BEFORE (null->transform.position) -> AFTER (0.000,1.000,0.000)"));
             Assert.Single(lines.With("deathState=BastionMod.Survivors.Bastion.Components.BastionDeath"));
             // The second body's core is moved too: its effects rise from the middle of the model.
             var death = Start.Example("stage blackbeach", "hurt 500");
-            Assert.Contains(death.After("hurt 500"), l => l.Contains("effect BastionExplosion at (0.00,1.30,0.00)"));
+            Assert.Contains(death.After("hurt 500"), l => l.Contains("effect BastionExplosion at (0.00,1.00,0.00)"));
         }
 
         [Fact]

@@ -22,7 +22,7 @@ namespace BastionMod.Tests
             Assert.Contains(lines, l => l.Contains("sound BAS10_Transform @BastionUnlockable(Clone)"));
             Assert.Contains(lines, l => l.Contains("effect LevelUpEffect at (12.00,2.20,18.00) scale 1.5"));
             Assert.True(lines.With("effect Hitspark1").Count > 3);
-            Assert.Contains(activation, l => l.Contains("bird at (11.44,2.00,18.21) in matGanymede under BastionUnlockable(Clone)"));
+            Assert.Contains(activation, l => l.Contains("bird at (11.44,2.00,18.21) wearing meshGanymede in matGanymede under BastionUnlockable(Clone)"));
             Assert.Contains(activation, l => l.Contains("refused")); // one awakening only
             Assert.Contains("unlockable SYSAVAN_BASTION_CHARACTER_UNLOCKABLE", File.ReadAllText(Path.Combine(game, "UserProfiles", "profile.txt")));
 

@@ -80,7 +80,7 @@ namespace BastionMod.Tests
             Assert.InRange(Start.Time(blast) - Start.Time(thrown), 1.1f, 1.5f);
             // Away from the grenade and upward, with 8000 x (0.4 + 0.6 x falloff) at the grenade's distance.
             float[] at = Start.Vector(blast, "blast at"), force = Start.Vector(lines.With("force ").Single(), "force");
-            float distance = (float)Math.Sqrt(at[0] * at[0] + (1.3f - at[1]) * (1.3f - at[1]) + at[2] * at[2]);
+            float distance = (float)Math.Sqrt(at[0] * at[0] + (1f - at[1]) * (1f - at[1]) + at[2] * at[2]);
             float magnitude = (float)Math.Sqrt(force.Sum(f => f * f));
             Assert.InRange(magnitude, 8000f * (0.4f + 0.6f * (1f - distance / 12f)) - 5f, 8000f * (0.4f + 0.6f * (1f - distance / 12f)) + 5f);
             Assert.True(force[1] > 0 && force[2] < 0);
@@ -119,9 +119,9 @@ namespace BastionMod.Tests
         {
             var lines = Start.Example("hurt 500", "wait 0.5", "status");
             Assert.Contains(lines, l => l.Contains("death BastionRobot(Clone)"));
-            Assert.Contains(lines, l => l.Contains("effect BastionExplosion at (0.00,1.30,0.00) scale 2.5"));
-            Assert.Contains(lines, l => l.Contains("effect Hitspark1 at (0.00,1.30,0.00) scale 3"));
-            Assert.Contains(lines, l => l.Contains("visible 0/3"));
+            Assert.Contains(lines, l => l.Contains("effect BastionExplosion at (0.00,1.00,0.00) scale 2.5"));
+            Assert.Contains(lines, l => l.Contains("effect Hitspark1 at (0.00,1.00,0.00) scale 3"));
+            Assert.Contains(lines, l => l.Contains("visible 0/4"));
         }
     }
 }
