@@ -8,7 +8,7 @@
 // Commands: hold|release|tap SLOT, key KEYCODE, aim x,y,z, move x,z, jump, wait SECONDS, give ITEM [N],
 // equip EQUIPMENT, use, spawn BODY x,y,z [boss], place chest|plate x,y,z, interact NAME, hurt N,
 // hit BODY N [INFLICTOR], stage NAME, teleporter start|charge, gameover ENDING, offering accept|reject,
-// meridian, threshold, status [BODY]
+// meridian, threshold, framesteps N (each later frame runs N fixed steps, as when frames are slow), status [BODY]
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -129,7 +129,7 @@ static class Program
             case "move": moveVector = Vec(a[1]); Frame(); break;
             case "jump": jump = true; Frame(); break;
             case "wait":
-                int frames = Mathf.RoundToInt(float.Parse(a[1], CultureInfo.InvariantCulture) / Time.fixedDeltaTime);
+                int frames = Mathf.RoundToInt(float.Parse(a[1], CultureInfo.InvariantCulture) / (Time.fixedDeltaTime * Host.fixedStepsPerFrame));
                 for (int i = 0; i < frames; i++) Frame();
                 break;
             case "give": Game.Player.inventory.GiveItem(ItemCatalog.FindItemIndex(a[1]), a.Length > 2 ? int.Parse(a[2]) : 1); break;
@@ -159,6 +159,7 @@ static class Program
             case "offering": CollectiveOffering.Resolve(body, a[1] == "accept"); break;
             case "meridian": MeridianEventTriggerInteraction.Complete(); break;
             case "threshold": SoulboundThreshold.DefeatGuardian(); break;
+            case "framesteps": Host.fixedStepsPerFrame = int.Parse(a[1]); break;
             case "status": Status(a.Length > 1 ? Nearest(a[1]) : body); break;
             default: throw new ArgumentException("unknown command: " + command);
         }

@@ -8,6 +8,7 @@ namespace BastionMod.Survivors.Bastion.Components
     {
         private float forceAmount = 20f;
         private const float killTimer = 0.5f;
+        private bool hasDetonated;
 
         public override void OnEnter()
         {
@@ -30,8 +31,11 @@ namespace BastionMod.Survivors.Bastion.Components
         public override void FixedUpdate()
         {
             base.FixedUpdate();
-            if (base.fixedAge >= killTimer)
+            // Destroy takes effect only after the frame, so later fixed steps of the same frame
+            // must not blast again.
+            if (base.fixedAge >= killTimer && !hasDetonated)
             {
+                hasDetonated = true;
                 Detonate();
             }
         }

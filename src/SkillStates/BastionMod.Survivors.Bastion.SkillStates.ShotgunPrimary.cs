@@ -114,7 +114,7 @@ namespace BastionMod.Survivors.Bastion.SkillStates
                         origin = aimRay.origin,
                         damage = damageCoef * this.damageStat,
                         damageColorIndex = DamageColorIndex.Default,
-                        damageType = DamageTypeCombo.GenericSecondary,
+                        damageType = DamageTypeCombo.GenericPrimary,
                         falloffModel = BulletAttack.FalloffModel.Buckshot,
                         maxDistance = range,
                         force = 15f,

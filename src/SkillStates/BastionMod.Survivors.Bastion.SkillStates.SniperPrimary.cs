@@ -110,7 +110,7 @@ namespace BastionMod.Survivors.Bastion.SkillStates
                         origin = aimRay.origin,
                         damage = damageCoef * this.damageStat,
                         damageColorIndex = DamageColorIndex.Default,
-                        damageType = DamageTypeCombo.GenericSecondary,
+                        damageType = DamageTypeCombo.GenericPrimary,
                         falloffModel = BulletAttack.FalloffModel.None,
                         maxDistance = range,
                         force = 225f,

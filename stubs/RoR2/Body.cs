@@ -33,7 +33,6 @@ namespace RoR2
     {
         public DamageType damageType;
         public static DamageTypeCombo GenericPrimary => new DamageTypeCombo();
-        public static DamageTypeCombo GenericSecondary => new DamageTypeCombo();
         public static implicit operator DamageTypeCombo(DamageType t) => new DamageTypeCombo { damageType = t };
         public static DamageTypeCombo operator |(DamageTypeCombo c, DamageType t) => new DamageTypeCombo { damageType = c.damageType | t };
         public override string ToString() => damageType.ToString();

@@ -199,9 +199,12 @@ namespace RoR2.Projectile
     public class ProjectileManager
     {
         public static readonly ProjectileManager instance = new ProjectileManager();
+        /// <summary>The content packs' projectile prefabs; one outside them has no catalog index and is not fired.</summary>
+        internal static List<GameObject> catalog = new List<GameObject>();
 
         public void FireProjectile(FireProjectileInfo info)
         {
+            if (!catalog.Contains(info.projectilePrefab)) { Trace.Write($"projectile {info.projectilePrefab.name} has no catalog index: not fired"); return; }
             GameObject p = Object.Instantiate(info.projectilePrefab, info.position, info.rotation);
             ProjectileController controller = p.GetComponent<ProjectileController>();
             if (controller) controller.owner = info.owner;

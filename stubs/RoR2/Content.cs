@@ -91,6 +91,7 @@ namespace RoR2.ContentManagement
             BodyCatalog.prefabs = All(c => c.bodyPrefabs).ToArray();
             for (int i = 0; i < BodyCatalog.prefabs.Length; i++) BodyCatalog.prefabs[i].GetComponent<CharacterBody>().bodyIndex = (BodyIndex)i;
             UnlockableCatalog.defs = All(c => c.unlockableDefs).ToArray();
+            RoR2.Projectile.ProjectileManager.catalog = All(c => c.projectilePrefabs);
             SurvivorCatalog.defs = All(c => c.survivorDefs).ToArray();
             RoR2Content.Items.HealthDecay = ItemCatalog.GetItemDef(ItemCatalog.FindItemIndex("HealthDecay"));
             RoR2Content.Items.Feather = ItemCatalog.GetItemDef(ItemCatalog.FindItemIndex("Feather"));

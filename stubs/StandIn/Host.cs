@@ -36,6 +36,8 @@ namespace StandIn
 
         /// <summary>Runs once per frame after LateUpdate, for the stand-in game's own per-frame work.</summary>
         public static event Action afterFrame;
+        /// <summary>The fixed steps each frame runs: more than one when frames are slow.</summary>
+        public static int fixedStepsPerFrame = 1;
 
         internal static void Register(GameObject go) { constructing.Remove(go); all.Add(go); }
         internal static IEnumerable<GameObject> SceneObjects() => all.Where(g => !g.destroyed).ToList();
@@ -153,15 +155,21 @@ namespace StandIn
             }
         }
 
-        /// <summary>One frame: one fixed step (FixedUpdate, physics) then Update, coroutines and LateUpdate.</summary>
+        /// <summary>
+        /// One frame: its fixed steps (FixedUpdate, physics) then Update, coroutines and LateUpdate. What is destroyed
+        /// goes after the fixed steps and at the frame's end.
+        /// </summary>
         public static void Step()
         {
-            Time.deltaTime = Time.fixedDeltaTime;
-            Time.fixedTime += Time.fixedDeltaTime;
-            Time.time = Time.fixedTime;
-            RunStarts();
-            foreach (MonoBehaviour b in Running()) if (b.isActiveAndEnabled) Send(b, "FixedUpdate");
-            Physics.Simulate(Time.fixedDeltaTime);
+            Time.deltaTime = Time.fixedDeltaTime * fixedStepsPerFrame;
+            for (int i = 0; i < fixedStepsPerFrame; i++)
+            {
+                Time.fixedTime += Time.fixedDeltaTime;
+                Time.time = Time.fixedTime;
+                RunStarts();
+                foreach (MonoBehaviour b in Running()) if (b.isActiveAndEnabled) Send(b, "FixedUpdate");
+                Physics.Simulate(Time.fixedDeltaTime);
+            }
             FlushDestroy();
             RunStarts();
             foreach (MonoBehaviour b in Running()) if (b.isActiveAndEnabled) Send(b, "Update");
@@ -179,7 +187,7 @@ namespace StandIn
         /// <summary>Plays frames for the given seconds of game time.</summary>
         public static void Run(float seconds)
         {
-            int frames = Mathf.RoundToInt(seconds / Time.fixedDeltaTime);
+            int frames = Mathf.RoundToInt(seconds / (Time.fixedDeltaTime * fixedStepsPerFrame));
             for (int i = 0; i < frames; i++) Step();
         }
 

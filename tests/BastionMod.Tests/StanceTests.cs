@@ -83,7 +83,7 @@ namespace BastionMod.Tests
         [Fact]
         public void DeployDropsACapsuleWhoseFourDronesDecayAndBlast()
         {
-            var lines = Start.In(Start.Unlocked(), "--loadout", "special=1", "spawn LemurianBody 0,0,18", "tap special", "wait 0.8", "aim 0,0,10", "tap primary", "wait 2", "status", "wait 21");
+            var lines = Start.In(Start.Unlocked(), "--loadout", "special=1", "spawn LemurianBody 0,0,18", "tap special", "wait 0.8", "aim 0,0,10", "tap primary", "wait 2", "status", "framesteps 3", "wait 21");
             Assert.Single(lines.With("projectile droneShell"));
             var drones = lines.With("spawn BastionGunnerDrone(Clone)");
             Assert.Equal(4, drones.Count);
@@ -96,7 +96,7 @@ namespace BastionMod.Tests
             Assert.Equal(4, lines.With("item +20 HealthDecay").Count);
             Assert.Contains("skills BastionReconPrimary(1)", lines.With("status ").Single());
             Assert.Contains(lines, l => l.Contains("buff -BastionTurretRoot on BastionRobot(Clone)"));
-            // 20 s later they decay, and each dying drone blasts.
+            // 20 s later they decay, and each dying drone blasts once, even in slow frames of three fixed steps.
             Assert.Equal(4, lines.With("death BastionGunnerDrone(Clone)").Count);
             Assert.Equal(4, lines.With("radius 2 damage 4.00 crit by BastionGunnerDrone(Clone)").Count);
             Assert.Contains(lines, l => l.Contains("damage 8.00 to LemurianBody(Clone) (crit)")); // a crit deals double
