@@ -187,7 +187,7 @@ namespace StandIn
         /// <summary>Plays frames for the given seconds of game time.</summary>
         public static void Run(float seconds)
         {
-            int frames = Mathf.RoundToInt(seconds / (Time.fixedDeltaTime * fixedStepsPerFrame));
+            int frames = Mathf.RoundToInt(seconds / Time.fixedDeltaTime);
             for (int i = 0; i < frames; i++) Step();
         }
 
