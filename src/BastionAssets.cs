@@ -144,7 +144,7 @@ namespace BastionMod.Survivors.Bastion
             bombardShell.AddComponent<BastionBombardShellComponent>();
 
             artilleryShell = PrefabAPI.InstantiateClone(_assetBundle.LoadAsset<GameObject>("bombardShell"), "artilleryShell");
-            ProjectileExplosion artilleryExplosive = (ProjectileExplosion)artilleryShell.GetComponent<ProjectileImpactExplosion>();
+            ProjectileExplosion artilleryExplosive = artilleryShell.GetComponent<ProjectileImpactExplosion>();
             explosive.impactEffect = explosion;
             // The radius is scaled to 65 percent, for example 10 becomes 6.5.
             artilleryExplosive.blastRadius *= 0.65f;
@@ -153,7 +153,7 @@ namespace BastionMod.Survivors.Bastion
             AddProjectilePrefab(artilleryShell);
 
             droneShell = PrefabAPI.InstantiateClone(_assetBundle.LoadAsset<GameObject>("bombardShell"), "droneShell");
-            ProjectileExplosion droneExplosive = (ProjectileExplosion)droneShell.GetComponent<ProjectileImpactExplosion>();
+            ProjectileExplosion droneExplosive = droneShell.GetComponent<ProjectileImpactExplosion>();
             // The impact deals no blast damage. DroneShellImpact supplies the shell's effect
             // instead.
             droneExplosive.blastRadius = 0;
@@ -197,10 +197,8 @@ namespace BastionMod.Survivors.Bastion
                     // (-3,0.25,0) and (0,0.25,-3).
                     var angleStep = Mathf.PI * 2f / droneCount;
                     var offset = new Vector3(Mathf.Cos(angleStep * i) * placementRadius, 0.25f, Mathf.Sin(angleStep * i) * placementRadius);
-                    var vector = pos + offset;
-                    
                     summon.masterPrefab = gunnerDroneMaster;
-                    summon.position = vector;
+                    summon.position = pos + offset;
                     summon.rotation = default;
                     summon.summonerBodyObject = projectileController.owner;
                     // This lets the drones spawn even when the team is at its member limit.

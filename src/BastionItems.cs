@@ -225,8 +225,7 @@ namespace BastionMod.Survivors.Bastion {
                 // Detached before the finally block releases the temporary texture.
                 cam.targetTexture = null;
 
-                Sprite sprite = Sprite.Create(icon2D, new Rect(0f, 0f, iconSize, iconSize), new Vector2(0.5f, 0.5f));
-                return sprite;
+                return Sprite.Create(icon2D, new Rect(0f, 0f, iconSize, iconSize), new Vector2(0.5f, 0.5f));
             } catch (Exception e) {
                 Log.Error($"Ganymede icon render failed: {e}");
                 return null;

@@ -41,7 +41,7 @@ namespace BastionMod.Survivors.Bastion {
             }
 
             int itemCount = ItemCatalog.itemCount;
-            for (ItemIndex i = (ItemIndex) 0; (int) i < itemCount; i = (ItemIndex) ((int) i + 1)) {
+            for (ItemIndex i = 0; (int) i < itemCount; i++) {
                 ItemDef item = ItemCatalog.GetItemDef(i);
                 if (item == null || string.IsNullOrEmpty(item.name)) {
                     continue;

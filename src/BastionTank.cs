@@ -37,12 +37,12 @@ namespace BastionMod.Survivors.Bastion
         {
             // Both buffs must be present, not the tank buff alone. This is false while the tank
             // buff def has not been created.
-            return (bool)body && BastionBuffs.tankDef != null && body.HasBuff(BastionBuffs.tankDef) && body.HasBuff(BastionBuffs.turretRootDef);
+            return body && BastionBuffs.tankDef != null && body.HasBuff(BastionBuffs.tankDef) && body.HasBuff(BastionBuffs.turretRootDef);
         }
 
         internal static bool HasScepter(CharacterBody body)
         {
-            if (!(bool)body || !(bool)body.inventory) return false;
+            if (!body || !body.inventory) return false;
             // The catalog lookup runs on the first call that gets this far. Its result, None
             // included, is reused after that.
             if (!scepterLookedUp)
@@ -55,7 +55,7 @@ namespace BastionMod.Survivors.Bastion
 
         internal static bool TryGiveStarterScepter(CharacterBody body)
         {
-            if (!NetworkServer.active || !(bool)body || !(bool)body.inventory) return false;
+            if (!NetworkServer.active || !body || !body.inventory) return false;
             // HasScepter runs before the index test, so the lookup has already happened. True
             // means the server and inventory were usable, not that an item was given.
             if (BastionConfig.startWithScepter.Value && body.isPlayerControlled && !HasScepter(body) && scepterIndex != ItemIndex.None)
@@ -65,7 +65,7 @@ namespace BastionMod.Survivors.Bastion
 
         static Sprite LoadTankIcon(Sprite plain)
         {
-            if (!(bool)plain) return null;
+            if (!plain) return null;
             string name = plain.name + "Tank";
             // An icon named Foo looks for the resource BastionMod.Icons.FooTank.png. If it is
             // missing, this returns null and the plain icon is kept.
@@ -110,7 +110,7 @@ namespace BastionMod.Survivors.Bastion
                 foreach (SkillFamily.Variant variant in utility.variants)
                 {
                     SkillDef defaultSkill = variant.skillDef;
-                    if (!(bool)defaultSkill) continue;
+                    if (!defaultSkill) continue;
                     // The skill asset is copied, so the edits below leave the default variant
                     // unchanged.
                     SkillDef clone = UnityEngine.Object.Instantiate(defaultSkill);
@@ -121,7 +121,7 @@ namespace BastionMod.Survivors.Bastion
                     clone.skillNameToken = defaultSkill.skillNameToken.Replace("_NAME", "_TANK_NAME");
                     clone.skillDescriptionToken = defaultSkill.skillDescriptionToken.Replace("_DESCRIPTION", "_TANK_DESCRIPTION");
                     Sprite tankIcon = LoadTankIcon(defaultSkill.icon);
-                    if ((bool)tankIcon) clone.icon = tankIcon;
+                    if (tankIcon) clone.icon = tankIcon;
                     // Read before the next line overwrites activationState. This dictionary is the
                     // only place the original deploy state is kept.
                     deployStates[clone] = defaultSkill.activationState;

@@ -36,10 +36,10 @@ namespace BastionMod.Survivors.Bastion.Components
             if (!body || !body.skillLocator || !body.skillLocator.primary || BastionStaticValues.BastionSkillList == null)
                 return 0f;
             // Only the body the local player controls shows the indicator
-            if (!(LocalUserManager.GetFirstLocalUser() is LocalUser user) || (UnityEngine.Object)user.cachedBody != (UnityEngine.Object)body)
+            if (!(LocalUserManager.GetFirstLocalUser() is LocalUser user) || user.cachedBody != body)
                 return 0f;
             var skill = body.skillLocator.primary.skillDef;
-            if ((UnityEngine.Object)skill == BastionStaticValues.BastionSkillList.artilleryPrimary)
+            if (skill == BastionStaticValues.BastionSkillList.artilleryPrimary)
             {
                 var shell = BastionAssets.artilleryShell;
                 var impact = shell ? shell.GetComponent<RoR2.Projectile.ProjectileImpactExplosion>() : null;
@@ -47,7 +47,7 @@ namespace BastionMod.Survivors.Bastion.Components
                 return impact && impact.blastRadius > 0f ? impact.blastRadius : CapsuleMarkerRadius;
             }
             // The drone launcher uses the fallback radius
-            if ((UnityEngine.Object)skill == BastionStaticValues.BastionSkillList.artilleryDronePrimary)
+            if (skill == BastionStaticValues.BastionSkillList.artilleryDronePrimary)
             {
                 return CapsuleMarkerRadius;
             }

@@ -127,9 +127,9 @@ namespace BastionMod.Survivors.Bastion.Components
 
         private void OnLoadoutChangedGlobal(NetworkUser changedNetworkUser)
         {
-            // A body index of -1 means it isn't set up, so there's nothing to match variants
+            // BodyIndex.None means it isn't set up, so there's nothing to match variants
             // against.
-            if (changedNetworkUser != networkUser || (int)bastionBodyIndex == -1) //handles either local player or CSS dummy?
+            if (changedNetworkUser != networkUser || bastionBodyIndex == BodyIndex.None) //handles either local player or CSS dummy?
             {
                 return;
             }

@@ -17,10 +17,6 @@ namespace BastionMod.Survivors.Bastion.Components
     [DefaultExecutionOrder(50)]
     public class BastionController : MonoBehaviour
     {
-        public BastionController()
-        {
-        }
-
         /// <summary>
         /// Cleared in OnEnter. CheckForTransformation only reports it.
         /// </summary>
@@ -488,7 +484,7 @@ namespace BastionMod.Survivors.Bastion.Components
 
             EntityStateMachine body = EntityStateMachine.FindByCustomName(base.gameObject, "Body");
             // Also allowed mid-emote, so a new key replaces the current emote.
-            if (!body || (!body.IsInMainState() && !(body.state is BastionMod.Survivors.Bastion.SkillStates.BastionEmote)))
+            if (!body || (!body.IsInMainState() && !(body.state is BastionEmote)))
             {
                 return;
             }
@@ -501,7 +497,7 @@ namespace BastionMod.Survivors.Bastion.Components
                     index = 3;
                 }
             }
-            body.SetInterruptState(new BastionMod.Survivors.Bastion.SkillStates.BastionEmote { emoteIndex = index }, InterruptPriority.Any);
+            body.SetInterruptState(new BastionEmote { emoteIndex = index }, InterruptPriority.Any);
         }
 
         public void OnEnter()

@@ -83,7 +83,7 @@ namespace BastionMod.Survivors.Bastion.Components
                 if (hurtBox && hurtBox.healthComponent)
                 {
                     // Never stick to the caster or their own minions.
-                    if (ownerBody && ((object)hurtBox.healthComponent == (object)ownerBody.healthComponent
+                    if (ownerBody && (hurtBox.healthComponent == ownerBody.healthComponent
                         || hurtBox.teamIndex == ownerBody.teamComponent.teamIndex))
                     {
                         // Any hurtbox on the owner's team is skipped, not only the owner's.
@@ -128,7 +128,7 @@ namespace BastionMod.Survivors.Bastion.Components
             if (impactExplosion)
             {
                 // The impact effect, when set, is reused as the explosion effect.
-                if ((bool)impactExplosion.impactEffect)
+                if (impactExplosion.impactEffect)
                 {
                     impactExplosion.explosionEffect = impactExplosion.impactEffect;
                 }

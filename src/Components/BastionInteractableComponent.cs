@@ -48,7 +48,7 @@ namespace BastionMod.Survivors.Bastion.Components
 
             // Once perched, prompt refreshes and availability checks stop for good, so the
             // sequence plays only once.
-            if (perched || !(bool)purchaseInteraction)
+            if (perched || !purchaseInteraction)
             {
                 return;
             }
@@ -78,13 +78,13 @@ namespace BastionMod.Survivors.Bastion.Components
             // This is the fallback when there is no local body. Otherwise the checks run in
             // priority order: Bastion body, then a permanent Ganymede item, then the unlock.
             string token = "LOCKEDBAS10_CONTEXT_NEEDBIRD";
-            if ((bool)localBody)
+            if (localBody)
             {
                 if (localBody.bodyIndex == BastionPlugin.bodyIndex)
                 {
                     token = "LOCKEDBAS10_CONTEXT";
                 }
-                else if ((bool)localBody.inventory && BastionItems.ganymedeItem != null
+                else if (localBody.inventory && BastionItems.ganymedeItem != null
                     && localBody.inventory.GetItemCountPermanent(BastionItems.ganymedeItem) > 0)
                 {
                     token = "LOCKEDBAS10_CONTEXT_OFFER";

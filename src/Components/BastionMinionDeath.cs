@@ -14,7 +14,7 @@ namespace BastionMod.Survivors.Bastion.Components
         {
             base.OnEnter();
 
-            if ((bool)rigidbodyMotor)
+            if (rigidbodyMotor)
             {
                 // With the hover PID off and gravity on, the body falls instead of holding
                 // altitude.

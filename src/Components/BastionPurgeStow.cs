@@ -31,7 +31,7 @@ namespace BastionMod.Survivors.Bastion.Components
             // renderers keep their state.
             foreach (Transform b in skeleton.bones)
             {
-                if ((bool)b && b.name == "Head") { head = b; break; }
+                if (b && b.name == "Head") { head = b; break; }
             }
         }
 
@@ -49,7 +49,7 @@ namespace BastionMod.Survivors.Bastion.Components
             for (int i = 0; i < stowed.Count; i++)
             {
                 // Null entries are skipped, and the flag is written only when it changes.
-                if ((bool)stowed[i] && stowed[i].forceRenderingOff != collapsed)
+                if (stowed[i] && stowed[i].forceRenderingOff != collapsed)
                 {
                     stowed[i].forceRenderingOff = collapsed;
                 }

@@ -389,7 +389,7 @@ namespace BastionMod.Survivors.Bastion.Components
 
         private void LateUpdate()
         {
-            if (!(bool)treadRenderer || roots == null || roots.Length < 2)
+            if (!treadRenderer || roots == null || roots.Length < 2)
             {
                 return;
             }

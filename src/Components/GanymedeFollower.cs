@@ -85,7 +85,7 @@ namespace BastionMod.Survivors.Bastion.Components
         void Start()
         {
             body = GetComponent<RoR2.CharacterBody>();
-            if ((bool)body)
+            if (body)
             {
                 // Gaining or losing the item spawns or despawns the bird. The flag makes OnDestroy
                 // unsubscribe only what was subscribed.
@@ -132,7 +132,7 @@ namespace BastionMod.Survivors.Bastion.Components
                 col.enabled = false;
 
             birdTransform = birdObject.transform;
-            if ((bool)body)
+            if (body)
                 birdTransform.position = body.corePosition + Vector3.up * hoverHeight;
 
             // Drive the bird with its own flap controller.
@@ -674,7 +674,7 @@ namespace BastionMod.Survivors.Bastion.Components
         {
             // The bird and presser are separate scene objects, so they must be destroyed here
             // along with this component.
-            if (subscribed && (bool)body)
+            if (subscribed && body)
                 body.onInventoryChanged -= OnInventoryChanged;
             DespawnBird();
         }

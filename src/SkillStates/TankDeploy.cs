@@ -26,11 +26,10 @@ namespace BastionMod.Survivors.Bastion.SkillStates
 			}
 			else
 			{
-				var mode = BastionTank.deployStates;
 				var skill = activatorSkillSlot ? activatorSkillSlot.skillDef : null;
 				// A missing slot, or a skill that has no deploy state, returns to main without
 				// deploying.
-				if (!skill || !mode.TryGetValue(skill, out target))
+				if (!skill || !BastionTank.deployStates.TryGetValue(skill, out target))
 				{
 					outer.SetNextStateToMain();
 					return;
