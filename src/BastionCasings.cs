@@ -61,7 +61,7 @@ namespace BastionMod.Survivors.Bastion
             {
                 return;
             }
-            if (body.skinIndex == 6u)
+            if (body.skinIndex == Components.GanymedeFollower.HollowSkinIndex)
             {
                 return;
             }
@@ -367,7 +367,7 @@ namespace BastionMod.Survivors.Bastion
                     return;
                 }
                 lastClinkTime = Time.time;
-                Util.PlaySound(big ? "Play_commando_M2_grenade_bounce" : "Play_bandit2_m1_reload_bullet",
+                Util.PlaySound(big ? BastionSounds.CasingBig : BastionSounds.CasingSmall,
                     gameObject);
             }
         }

@@ -489,12 +489,12 @@ namespace BastionMod.Survivors.Bastion.Components
                 return;
             }
             //ganymede nuzzle gates here instead of the activate button (that trips on the scanner skill swap)
-            if (index == 2)
+            if (index == BastionEmotes.Bird)
             {
                 if (!cachedBody.inventory || !BastionItems.ganymedeItem || cachedBody.inventory.GetItemCount(BastionItems.ganymedeItem) <= 0)
                 {
-                    // Without the item, emote 2 falls back to emote 3.
-                    index = 3;
+                    // Without the item, the bird emote falls back to the slump.
+                    index = BastionEmotes.NoBird;
                 }
             }
             body.SetInterruptState(new BastionEmote { emoteIndex = index }, InterruptPriority.Any);
@@ -552,7 +552,7 @@ namespace BastionMod.Survivors.Bastion.Components
                 }
                 // holy burned skin turns the overheat glow white so the two read as one
                 Color hot = (!cachedBody || cachedBody.skinIndex == 0) ? barrelBaseEmColor
-                         : (cachedBody.skinIndex == 5) ? Color.white * barrelHotColor.maxColorComponent
+                         : (cachedBody.skinIndex == GanymedeFollower.MeridianSkinIndex) ? Color.white * barrelHotColor.maxColorComponent
                          : barrelHotColor;
                 // Skin 0 uses its base colour as "hot", so only _EmPower changes there. The colour
                 // reaches full hot at heat 1 / 1.4 ≈ 0.71, while _EmPower keeps rising linearly to

@@ -67,8 +67,8 @@ namespace BastionMod.Survivors.Bastion.Components
                 if (skinIndex != lastSkinIndex)
                 {
                     lastSkinIndex = skinIndex;
-                    // Skin 4 turns the baby vulture on. Any other skin turns it off.
-                    BastionBabyVulture.Set(birdRenderer, skinIndex == 4);
+                    // The Purge skin turns the baby vulture on. Any other skin turns it off.
+                    BastionBabyVulture.Set(birdRenderer, skinIndex == GanymedeFollower.PurgeSkinIndex);
                     // The tint always starts from the original shared material, so repeated skin
                     // changes don't stack.
                     Material tinted = GanymedeFollower.GetTintedBirdMaterial(skinIndex, originalBirdMaterial);

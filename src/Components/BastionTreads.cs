@@ -376,7 +376,7 @@ namespace BastionMod.Survivors.Bastion.Components
         {
             if (wanted == rolling) return;
             rolling = wanted;
-            Util.PlaySound(wanted ? "Play_MULT_move_loop" : "Stop_MULT_move_loop", base.gameObject);
+            Util.PlaySound(wanted ? BastionSounds.TreadLoopStart : BastionSounds.TreadLoopStop, base.gameObject);
         }
 
         /// <summary>

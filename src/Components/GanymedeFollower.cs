@@ -431,8 +431,8 @@ namespace BastionMod.Survivors.Bastion.Components
                 sweepCooldown -= Time.deltaTime;
                 if (sweepCooldown <= 0f)
                 {
-                    // 3600 is 60 squared, so only targets nearer than 60 units qualify.
-                    float bestSqr = 3600f;
+                    // Only targets nearer than sweepMaxRange qualify.
+                    float bestSqr = sweepMaxRange * sweepMaxRange;
                     PurchaseInteraction interaction = FindNearestInteractable(ref bestSqr);
                     // bestSqr carries over from the interactable search, so a plate is found only
                     // if it is nearer than the nearest interactable. The nearest target of either

@@ -30,8 +30,8 @@ namespace BastionMod.Survivors.Bastion.SkillStates
             if (player) player.Play(BastionEmotes.GetClip(emoteIndex));
 
             // Only indexes 0, 2 and 3 play an entry sound.
-            if (emoteIndex == 0) Util.PlaySound("Play_MULT_shift_end", gameObject);
-            else if (emoteIndex == 2 || emoteIndex == 3) Util.PlaySound("Play_MULT_R_toSnipe", gameObject);
+            if (emoteIndex == BastionEmotes.Rest) Util.PlaySound(BastionSounds.EmoteRest, gameObject);
+            else if (emoteIndex == BastionEmotes.Bird || emoteIndex == BastionEmotes.NoBird) Util.PlaySound(BastionSounds.EmoteBird, gameObject);
 
             // pull the camera back / up for a wider shot, faded in/out
             if (cameraTargetParams)
@@ -53,19 +53,19 @@ namespace BastionMod.Survivors.Bastion.SkillStates
             base.FixedUpdate();
 
             // The flag makes this a one-shot sound about 2.42 s into emote 3.
-            if (emoteIndex == 3 && !slumpSoundPlayed && fixedAge >= 2.4166667f)
+            if (emoteIndex == BastionEmotes.NoBird && !slumpSoundPlayed && fixedAge >= BastionSounds.NoBirdSlumpTime)
             {
                 slumpSoundPlayed = true;
-                Util.PlaySound("Play_MULT_shift_end", gameObject);
+                Util.PlaySound(BastionSounds.EmoteRest, gameObject);
             }
 
             // footstep sound on each beat of the march
-            if (emoteIndex == 1)
+            if (emoteIndex == BastionEmotes.Dance)
             {
                 // beatTimer starts at 0, so the first step plays on the first tick. Adding 0.5
                 // instead of resetting keeps the steps on a steady 0.5 s beat.
                 beatTimer -= Time.fixedDeltaTime;
-                if (beatTimer <= 0f) { beatTimer += 0.5f; Util.PlaySound("Play_engi_R_walkingTurret_step", gameObject); }
+                if (beatTimer <= 0f) { beatTimer += BastionSounds.DanceBeatInterval; Util.PlaySound(BastionSounds.EmoteDanceBeat, gameObject); }
             }
 
             // Sounds above run on every client; only the authority reads input and ends the state.

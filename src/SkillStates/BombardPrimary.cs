@@ -52,7 +52,7 @@ namespace BastionMod.Survivors.Bastion.SkillStates
             {
                 // Cached once on entry, 0.75 above the muzzle, so later model movement doesn't
                 // shift the shot origin.
-                this.cachedFirePosition = muzzleTransform.position + Vector3.up * 0.75f;
+                this.cachedFirePosition = muzzleTransform.position + Vector3.up * BastionController.BombardMuzzleLift;
                 this.hasCachedFirePosition = true;
             }
 
@@ -105,7 +105,7 @@ namespace BastionMod.Survivors.Bastion.SkillStates
                 AddRecoil(-1f * this.recoil, -2f * this.recoil, -0.5f * this.recoil, 0.5f * this.recoil);
 
                 // Without a muzzle, the origin is the aim origin raised by the same 0.75.
-                Vector3 fireOrigin = hasCachedFirePosition ? cachedFirePosition : aimRay.origin + Vector3.up * 0.75f;
+                Vector3 fireOrigin = hasCachedFirePosition ? cachedFirePosition : aimRay.origin + Vector3.up * BastionController.BombardMuzzleLift;
                 Ray shotRay = new Ray(fireOrigin, aimRay.direction);
 
                 // aim at the nearest hit along the ray, skipping our own hurtboxes

@@ -43,7 +43,7 @@ namespace BastionMod.Survivors.Bastion.SkillStates
 			PlayAnimation("Gesture, Override", "Primary");
 
 			// The local player's body gets the custom shot sound; other bodies use the stock MUL-T one.
-			Util.PlaySound(BastionSounds.IsLocalPlayers(characterBody) ? "BAS10_PlaySniperShoot" : "Play_MULT_m1_snipe_shoot", base.gameObject);
+			Util.PlaySound(BastionSounds.IsLocalPlayers(characterBody) ? "BAS10_PlaySniperShoot" : BastionSounds.SniperShootRemote, base.gameObject);
         }
 
         public override void FixedUpdate()
