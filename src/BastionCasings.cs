@@ -167,8 +167,8 @@ namespace BastionMod.Survivors.Bastion
             }
 
             // Every per-kind material is copied from this one, so no casing is made without it.
-            Material spine = Materials.hotpoo;
-            if (spine == null)
+            Material baseMaterial = Materials.hotpoo;
+            if (baseMaterial == null)
             {
                 return null; // asset bundle not loaded yet
             }

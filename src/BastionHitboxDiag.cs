@@ -59,13 +59,13 @@ namespace BastionMod.Survivors.Bastion
             bool hasVisible = TryComputeVisibleBounds(body, out visible);
 
             // Lossy world scale at placement time, to derive an even-scale radius.
-            float scaleX = Mathf.Max(t.lossyScale.x, t.lossyScale.z);
+            float horizontalScale = Mathf.Max(t.lossyScale.x, t.lossyScale.z);
             // The radius below works the same way. At a lossy scale of 2 it becomes 0.3 local,
             // which is 0.6 world, and the 0.0001 floor blocks division by zero.
             col.direction = 1; // CapsuleCollider.Direction.Y — upright capsule
 
             // Fixed world radius, with the lossy scale divided out.
-            col.radius = TargetWorldRadius / Mathf.Max(0.0001f, scaleX);
+            col.radius = TargetWorldRadius / Mathf.Max(0.0001f, horizontalScale);
 
             // ---- placement: only the height of the hurtbox transform moves to the visible center.
             if (hasVisible)
@@ -128,13 +128,13 @@ namespace BastionMod.Survivors.Bastion
                 Log.Warning("[BAS10_HITBOX] enemyAimPoint(hurtbox transform) BEFORE " + beforeAim + " -> AFTER " + F(t.position));
                 Log.Warning("[BAS10_HITBOX] corePosition BEFORE " + coreBefore + " -> AFTER " + F(body.corePosition));
 
-                RoR2.CharacterDeathBehavior db = body.GetComponent<CharacterDeathBehavior>();
-                RoR2.ModelLocator        ml2 = body.modelLocator;
-                Transform              mdt  = ml2 ? ml2.modelTransform : null;
-                RoR2.RagdollController   rag  = mdt ? mdt.GetComponent<RoR2.RagdollController>() : null;
+                RoR2.CharacterDeathBehavior deathBehavior = body.GetComponent<CharacterDeathBehavior>();
+                RoR2.ModelLocator modelLocator = body.modelLocator;
+                Transform modelTransform = modelLocator ? modelLocator.modelTransform : null;
+                RoR2.RagdollController rag = modelTransform ? modelTransform.GetComponent<RoR2.RagdollController>() : null;
                 // -1 means there is no ragdoll or no bone array.
                 int boneCount = (rag && rag.bones != null) ? rag.bones.Length : -1;
-                string deathStateTarget = (db != null && db.deathState.stateType != null) ? db.deathState.stateType.FullName : "(none)";
+                string deathStateTarget = (deathBehavior != null && deathBehavior.deathState.stateType != null) ? deathBehavior.deathState.stateType.FullName : "(none)";
                 Log.Warning("[BAS10_DEATH] ragdollController=" + ((bool)rag).ToString() + " boneCount=" + boneCount.ToString() + " deathState=" + deathStateTarget);
             }
         }
@@ -150,7 +150,7 @@ namespace BastionMod.Survivors.Bastion
             Transform modelRoot = ml ? ml.modelTransform : null;
             if (!modelRoot) return false;
 
-            bool first = false;
+            bool found = false;
             foreach (Renderer r in modelRoot.GetComponentsInChildren<Renderer>())
             {
                 // Only mesh renderers participate.
@@ -161,11 +161,11 @@ namespace BastionMod.Survivors.Bastion
 
                 // The first renderer seeds the bounds; encapsulating into the default value would
                 // pull the world origin into the box.
-                if (!first) { bounds = r.bounds; first = true; }
+                if (!found) { bounds = r.bounds; found = true; }
                 else       { bounds.Encapsulate(r.bounds); }
             }
             // False when no mesh renderer exists, and bounds then stays default.
-            return first;
+            return found;
         }
 
         private static string F(Vector3 v)

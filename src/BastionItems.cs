@@ -207,11 +207,11 @@ namespace BastionMod.Survivors.Bastion {
 
                 // A directional light of its own so the icon is lit.
                 GameObject lightObj = new GameObject("GanymedeIconLight");
-                Light icon = lightObj.AddComponent<Light>();
-                icon.transform.parent = rig.transform;
-                icon.type = LightType.Directional;
-                icon.transform.rotation = Quaternion.Euler(35f, 35f, 0f);
-                icon.intensity = iconLightIntensity;
+                Light iconLight = lightObj.AddComponent<Light>();
+                iconLight.transform.parent = rig.transform;
+                iconLight.type = LightType.Directional;
+                iconLight.transform.rotation = Quaternion.Euler(35f, 35f, 0f);
+                iconLight.intensity = iconLightIntensity;
 
                 tex = RenderTexture.GetTemporary(iconSize, iconSize, 16, RenderTextureFormat.ARGB32);
                 cam.targetTexture = tex;
@@ -248,7 +248,7 @@ namespace BastionMod.Survivors.Bastion {
         /// </summary>
         private static Bounds ComputeRendererBounds(GameObject go) {
             Renderer[] renderers = go.GetComponentsInChildren<Renderer>();
-            bool first = false;
+            bool found = false;
             Bounds result = new Bounds(go.transform.position, Vector3.zero);
             foreach (Renderer renderer in renderers) {
                 if (!(renderer is SkinnedMeshRenderer || renderer is MeshRenderer)) {
@@ -258,15 +258,15 @@ namespace BastionMod.Survivors.Bastion {
                     smr.updateWhenOffscreen = true;
                 }
 
-                if (!first) {
+                if (!found) {
                     result = renderer.bounds;
-                    first = true;
+                    found = true;
                 } else {
                     result.Encapsulate(renderer.bounds);
                 }
             }
 
-            if (!first) {
+            if (!found) {
                 return new Bounds(go.transform.position, Vector3.one);
             }
 

@@ -125,11 +125,11 @@ namespace BastionMod.Survivors.Bastion
 
             var conifers = new List<Transform>();
             // Scans every MeshFilter in the scene and matches the conifer by exact mesh name.
-            foreach (var mesh in UnityEngine.Object.FindObjectsOfType<MeshFilter>())
+            foreach (var meshFilter in UnityEngine.Object.FindObjectsOfType<MeshFilter>())
             {
-                if (mesh.sharedMesh && mesh.sharedMesh.name == "spmBbConif_LOD0")
+                if (meshFilter.sharedMesh && meshFilter.sharedMesh.name == "spmBbConif_LOD0")
                 {
-                    conifers.Add(mesh.transform);
+                    conifers.Add(meshFilter.transform);
                 }
             }
 

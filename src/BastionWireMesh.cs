@@ -96,39 +96,38 @@ namespace BastionMod.Survivors.Bastion
                             throw new InvalidDataException("bad wire mesh header");
                         }
 
-                        // Despite its name, this is the vertex and index count. Each triangle owns
-                        // three vertices, and Unity rejects an index count that isn't a multiple
-                        // of three.
-                        int triangles = reader.ReadInt32();
+                        // The vertex and index count. Each triangle owns three vertices, and Unity
+                        // rejects an index count that isn't a multiple of three.
+                        int vertexCount = reader.ReadInt32();
                         int bindcount = reader.ReadInt32();
-                        var pos = new Vector3[triangles];
-                        var nrm = new Vector3[triangles];
-                        var tan = new Vector4[triangles];
-                        var uv = new Vector2[triangles];
-                        var col = new Color32[triangles];
-                        var weights = new BoneWeight[triangles];
-                        var tris = new int[triangles];
+                        var pos = new Vector3[vertexCount];
+                        var nrm = new Vector3[vertexCount];
+                        var tan = new Vector4[vertexCount];
+                        var uv = new Vector2[vertexCount];
+                        var col = new Color32[vertexCount];
+                        var weights = new BoneWeight[vertexCount];
+                        var tris = new int[vertexCount];
                         // The file lays out all positions, then normals, tangents, UVs, bone
                         // indices and weights, then bindposes. The reads must keep that order.
                         // Each vertex takes 68 bytes, so 3000 vertices use 204000 bytes plus 64
                         // per bindpose.
-                        for (int i = 0; i < triangles; i++)
+                        for (int i = 0; i < vertexCount; i++)
                         {
                             pos[i] = new Vector3(reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle());
                         }
-                        for (int i = 0; i < triangles; i++)
+                        for (int i = 0; i < vertexCount; i++)
                         {
                             nrm[i] = new Vector3(reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle());
                         }
-                        for (int i = 0; i < triangles; i++)
+                        for (int i = 0; i < vertexCount; i++)
                         {
                             tan[i] = new Vector4(reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle());
                         }
-                        for (int i = 0; i < triangles; i++)
+                        for (int i = 0; i < vertexCount; i++)
                         {
                             uv[i] = new Vector2(reader.ReadSingle(), reader.ReadSingle());
                         }
-                        for (int i = 0; i < triangles; i++)
+                        for (int i = 0; i < vertexCount; i++)
                         {
                             // One byte per bone index allows at most 256 bones.
                             weights[i].boneIndex0 = reader.ReadByte();
@@ -136,7 +135,7 @@ namespace BastionMod.Survivors.Bastion
                             weights[i].boneIndex2 = reader.ReadByte();
                             weights[i].boneIndex3 = reader.ReadByte();
                         }
-                        for (int i = 0; i < triangles; i++)
+                        for (int i = 0; i < vertexCount; i++)
                         {
                             weights[i].weight0 = reader.ReadSingle();
                             weights[i].weight1 = reader.ReadSingle();
@@ -167,7 +166,7 @@ namespace BastionMod.Survivors.Bastion
                         var wire = new Mesh();
                         wire.name = key + ".Wire";
                         // UInt16 indices reach only 65535.
-                        wire.indexFormat = triangles > 65535 ? IndexFormat.UInt32 : IndexFormat.UInt16;
+                        wire.indexFormat = vertexCount > 65535 ? IndexFormat.UInt32 : IndexFormat.UInt16;
                         // Vertices go first because Unity checks the other arrays and the indices
                         // against the vertex count.
                         wire.vertices = pos;

@@ -6,7 +6,6 @@ using UnityEngine;
 
 namespace BastionMod.Survivors.Bastion
 {
-    #region Loadout Changes
     /// <summary>
     /// Asks the host to set or clear the red lights buff on a body. Only the server acts on it.
     /// </summary>
@@ -67,5 +66,4 @@ namespace BastionMod.Survivors.Bastion
             }
         }
     }
-    #endregion
 }

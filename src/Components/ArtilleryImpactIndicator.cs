@@ -103,9 +103,9 @@ namespace BastionMod.Survivors.Bastion.Components
             // The muzzle child is looked up once and cached; aimOrigin is the fallback.
             if (!cachedMuzzle)
             {
-                var skelAnim = body.modelLocator && body.modelLocator.modelTransform
+                var childLocator = body.modelLocator && body.modelLocator.modelTransform
                                ? body.modelLocator.modelTransform.GetComponent<ChildLocator>() : null;
-                cachedMuzzle = skelAnim ? skelAnim.FindChild("ArtilleryMuzzle") : null;
+                cachedMuzzle = childLocator ? childLocator.FindChild("ArtilleryMuzzle") : null;
             }
 
             Vector3 origin = cachedMuzzle ? cachedMuzzle.position : bank.aimOrigin;

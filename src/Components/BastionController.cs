@@ -133,17 +133,17 @@ namespace BastionMod.Survivors.Bastion.Components
         public static Vector3 ClampToBombardArc(Vector3 aimDirection, Vector3 deployedFacing)
         {
             // Only yaw is clamped. Both vectors are flattened onto the horizontal plane first.
-            Vector3 described = deployedFacing;  
-            described.y = 0f;
+            Vector3 facing = deployedFacing;  
+            facing.y = 0f;
             Vector3 aim = aimDirection;
             aim.y = 0f;
             // Straight up or down aim, or a vertical facing, has no usable yaw, so the aim passes
             // through untouched.
-            if (described.sqrMagnitude < 0.0001f || aim.sqrMagnitude < 0.0001f)
+            if (facing.sqrMagnitude < 0.0001f || aim.sqrMagnitude < 0.0001f)
             {
                 return aimDirection; 
             }
-            float angleFromFacing = Vector3.SignedAngle(described.normalized, aim.normalized, Vector3.up);
+            float angleFromFacing = Vector3.SignedAngle(facing.normalized, aim.normalized, Vector3.up);
             float clampedAngle = Mathf.Clamp(angleFromFacing, -BombardMaxYaw, BombardMaxYaw);
             // Inside the arc the original vector is returned as is, with its exact pitch.
             if (Mathf.Approximately(clampedAngle, angleFromFacing))
@@ -152,7 +152,7 @@ namespace BastionMod.Survivors.Bastion.Components
             }
             // Example: facing +Z with aim 60 degrees to the right gives a yaw of 45 degrees to the
             // right.
-            Vector3 clampedYaw = Quaternion.AngleAxis(clampedAngle, Vector3.up) * described.normalized;
+            Vector3 clampedYaw = Quaternion.AngleAxis(clampedAngle, Vector3.up) * facing.normalized;
             //re-apply the dampened aim's pitch so looking down still bombs short, just within the cone
             float pitch = aimDirection.normalized.y; //sin(pitch)
             float horizScale = Mathf.Sqrt(Mathf.Max(0f, 1f - pitch * pitch));  //cos(pitch)
@@ -482,9 +482,9 @@ namespace BastionMod.Survivors.Bastion.Components
                 return;
             }
 
-            EntityStateMachine body = EntityStateMachine.FindByCustomName(base.gameObject, "Body");
+            EntityStateMachine bodyStateMachine = EntityStateMachine.FindByCustomName(base.gameObject, "Body");
             // Also allowed mid-emote, so a new key replaces the current emote.
-            if (!body || (!body.IsInMainState() && !(body.state is BastionEmote)))
+            if (!bodyStateMachine || (!bodyStateMachine.IsInMainState() && !(bodyStateMachine.state is BastionEmote)))
             {
                 return;
             }
@@ -497,7 +497,7 @@ namespace BastionMod.Survivors.Bastion.Components
                     index = BastionEmotes.NoBird;
                 }
             }
-            body.SetInterruptState(new BastionEmote { emoteIndex = index }, InterruptPriority.Any);
+            bodyStateMachine.SetInterruptState(new BastionEmote { emoteIndex = index }, InterruptPriority.Any);
         }
 
         public void OnEnter()

@@ -442,20 +442,20 @@ namespace BastionMod.Survivors.Bastion.Components
                 return;
             }
 
-            Vector3 gate = Vector3.one * grow;
-            roots[0].localScale = gate;
-            roots[1].localScale = gate;
+            Vector3 growScale = Vector3.one * grow;
+            roots[0].localScale = growScale;
+            roots[1].localScale = growScale;
 
-            Vector3 here = this.transform.forward;
+            Vector3 facing = this.transform.forward;
             if (hasLast)
             {
                 // Travel is divided by the body's scale so a scaled body rolls its
                 // treads at the distance it actually covers.
                 float scale = Mathf.Max(transform.lossyScale.x, 0.0001f);
                 // Signed distance along the current facing, negative when reversing.
-                float forward = Vector3.Dot(this.transform.position - this.lastPosition, here) / scale;
+                float forward = Vector3.Dot(this.transform.position - this.lastPosition, facing) / scale;
                 // Radians, positive for a turn to the right, clockwise seen from above.
-                float turned = Vector3.SignedAngle(this.lastForward, here, Vector3.up) * Mathf.Deg2Rad;
+                float turned = Vector3.SignedAngle(this.lastForward, facing, Vector3.up) * Mathf.Deg2Rad;
                 // Moving means at least 0.4 units per second of travel or 0.3 radians per second
                 // of turning. While shrinking, wanted is false, so the engine stops.
                 bool moving = wanted && (Mathf.Abs(forward) > 0.4f * deltaTime || Mathf.Abs(turned) > 0.3f * deltaTime);
@@ -470,14 +470,14 @@ namespace BastionMod.Survivors.Bastion.Components
                 for (int i = 0; i < 2; i++)
                 {
                     // Turning moves each side's belt by its sideways distance from the centre.
-                    float liftedBy = roots[i].localPosition.x + beltCentre[i].x;
+                    float sideOffset = roots[i].localPosition.x + beltCentre[i].x;
                     // Turning 0.1 rad right moves a belt at x = 0.8 back by 0.08 and one at x =
                     // -0.8 forward by 0.08, on top of the forward travel.
-                    travelled[i] += forward - turned * liftedBy;
+                    travelled[i] += forward - turned * sideOffset;
                 }
             }
             this.lastPosition = this.transform.position;
-            this.lastForward = here;
+            this.lastForward = facing;
             this.hasLast = true;
 
             for (int i = 0; i < lugs.Length; i++)

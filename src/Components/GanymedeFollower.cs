@@ -205,10 +205,10 @@ namespace BastionMod.Survivors.Bastion.Components
         /// </list>
         /// The normal/specular maps are left untouched.
         /// </summary>
-        static Material BuildRecoloredBirdMaterial(Material baseMaterial, bool ganymede, bool vulture)
+        static Material BuildRecoloredBirdMaterial(Material baseMaterial, bool amber, bool vulture)
         {
             Material tinted = new Material(baseMaterial);
-            tinted.name = baseMaterial.name + (vulture ? "Vulture" : (ganymede ? "Ganymede" : "Gold"));
+            tinted.name = baseMaterial.name + (vulture ? "Vulture" : (amber ? "Ganymede" : "Gold"));
 
             // Read the base texture back through a temp RenderTexture so the source can be
             // non-readable.
@@ -254,7 +254,7 @@ namespace BastionMod.Survivors.Bastion.Components
                     pixels[i] = wild;
                     continue;
                 }
-                if (ganymede)
+                if (amber)
                 {
                     // Only the mid-saturation gold above H 0.105 steers amber.
                     if (s <= 0.12f || s >= 0.9f || h <= 0.105f || h > 0.5f) continue;
