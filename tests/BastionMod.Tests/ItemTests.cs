@@ -4,7 +4,7 @@ using Xunit;
 
 namespace BastionMod.Tests
 {
-    /// <summary>Jobs 13-16: emotes, red lights, the Jade Thrinch and its bird, and the wild bird.</summary>
+    /// <summary>Emotes, red lights, the Jade Thrinch and its bird, and the wild bird.</summary>
     public class ItemTests
     {
         [Fact]

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace BastionMod.Tests
 {
-    /// <summary>Jobs 1 and 2: the mod loads, and its settings take effect at the next start.</summary>
+    /// <summary>The mod loads, and its settings take effect at the next start.</summary>
     public class LoadTests
     {
         [Fact]

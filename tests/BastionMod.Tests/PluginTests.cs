@@ -3,7 +3,7 @@ using Xunit;
 
 namespace BastionMod.Tests
 {
-    /// <summary>Jobs 12 and 25: the tank form with Ancient Scepter, and BetterUI's proc coefficients.</summary>
+    /// <summary>The tank form with Ancient Scepter, and BetterUI's proc coefficients.</summary>
     public class PluginTests
     {
         [Fact]

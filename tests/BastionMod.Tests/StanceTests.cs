@@ -7,7 +7,7 @@ using Xunit;
 
 namespace BastionMod.Tests
 {
-    /// <summary>Jobs 8-11 and 23: the deployed stances and the deployed hit sound.</summary>
+    /// <summary>The deployed stances and the deployed hit sound.</summary>
     public class StanceTests
     {
         [Fact]

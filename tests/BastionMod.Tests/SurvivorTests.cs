@@ -4,7 +4,7 @@ using Xunit;
 
 namespace BastionMod.Tests
 {
-    /// <summary>Jobs 19, 21, 24, 26 and 27, and the chosen variant in each slot: BAS-10 as the game sees a survivor.</summary>
+    /// <summary>The chosen variant in each slot, and BAS-10 as the game sees a survivor.</summary>
     public class SurvivorTests
     {
         [Fact]

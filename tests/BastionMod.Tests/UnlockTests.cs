@@ -4,7 +4,7 @@ using Xunit;
 
 namespace BastionMod.Tests
 {
-    /// <summary>Jobs 17 and 18: awakening the dormant BAS-10, and the achievements with what they unlock.</summary>
+    /// <summary>Awakening the dormant BAS-10, and the achievements with what they unlock.</summary>
     public class UnlockTests
     {
         [Fact]

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace BastionMod.Tests
 {
-    /// <summary>Jobs 3-7, 20 and 22: the recon weapons, the secondaries, casings and death.</summary>
+    /// <summary>The recon weapons, the secondaries, casings and death.</summary>
     public class WeaponTests
     {
         [Fact]
